@@ -579,7 +579,7 @@ namespace UngodlyReignfallMapGen
             int regions = 0;
             for (int s = 0; s < p.N; ++s)
             {
-                if (label[s] >= 0 || p.K[s] != Kind.Floor) continue;
+                if (label[s] >= 0 || p.K[s] != Plan.Open) continue;
                 label[s] = regions;
                 q.Enqueue(s);
                 while (q.Count > 0)
@@ -587,7 +587,7 @@ namespace UngodlyReignfallMapGen
                     int u = q.Dequeue();
                     p.N4(u, nb);
                     foreach (int w in nb)
-                        if (label[w] < 0 && p.K[w] == Kind.Floor) { label[w] = regions; q.Enqueue(w); }
+                        if (label[w] < 0 && p.K[w] == Plan.Open) { label[w] = regions; q.Enqueue(w); }
                 }
                 regions++;
             }
@@ -612,7 +612,7 @@ namespace UngodlyReignfallMapGen
                 int regions = Label(p, label);
                 p.Regions = regions;
                 int kr = label[p.Keep];
-                if (kr < 0) { p.K[p.Keep] = Kind.Floor; continue; } // keep tile swallowed: reopen it
+                if (kr < 0) { p.K[p.Keep] = Plan.Open; continue; } // keep tile swallowed: reopen it
                 if (regions <= 1) return;
 
                 bool[] edge = new bool[regions];
@@ -640,12 +640,12 @@ namespace UngodlyReignfallMapGen
                             p.N4(i, nb);
                             foreach (int w in nb)
                             {
-                                if (p.K[w] == Kind.Cliff) nRock++;
-                                else if (p.K[w] == Kind.Water) nBank++;
+                                if (p.K[w] == Plan.Cliff) nRock++;
+                                else if (p.K[w] == Plan.Water) nBank++;
                             }
                         }
                         // Ties go to cliff.
-                        byte fill = nBank > nRock ? Kind.Water : Kind.Cliff;
+                        byte fill = nBank > nRock ? Plan.Water : Plan.Cliff;
                         for (int i = 0; i < p.N; ++i)
                         {
                             if (label[i] != t) continue;
@@ -677,8 +677,8 @@ namespace UngodlyReignfallMapGen
                                 // Carving through water (4) is preferred over rock (5), and
                                 // running over floor (1) is cheapest, so paths reuse open ground
                                 // where they can.
-                                float step = p.K[w] == Kind.Cliff ? 5f
-                                           : p.K[w] == Kind.Water ? 4f : 1f;
+                                float step = p.K[w] == Plan.Cliff ? 5f
+                                           : p.K[w] == Plan.Water ? 4f : 1f;
                                 float nd = dist[u] + step;
                                 if (nd >= dist[w]) continue;
                                 dist[w] = nd; prev[w] = u;
@@ -694,15 +694,15 @@ namespace UngodlyReignfallMapGen
                         {
                             if (g.CarveWidth <= 1)
                             {
-                                if (p.K[cur] != Kind.Floor) { p.K[cur] = Kind.Floor; p.CarvedTiles++; }
+                                if (p.K[cur] != Plan.Open) { p.K[cur] = Plan.Open; p.CarvedTiles++; }
                             }
                             else
                             {
                                 p.Square(cur, g.CarveWidth - 1, true, sq);
                                 foreach (int x in sq)
                                 {
-                                    if (p.K[x] == Kind.Floor) continue;
-                                    p.K[x] = Kind.Floor;
+                                    if (p.K[x] == Plan.Open) continue;
+                                    p.K[x] = Plan.Open;
                                     p.CarvedTiles++;
                                 }
                             }
@@ -802,13 +802,13 @@ namespace UngodlyReignfallMapGen
         }
 
         private static bool DepValid(Plan p, int i)
-        { return p.K[i] == Kind.Floor && !p.Border[i] && !p.CampTile[i] && !p.Center[i]; }
+        { return p.K[i] == Plan.Open && !p.Border[i] && !p.CampTile[i] && !p.Center[i]; }
 
         // ---- grass ---------------------------------------------------------
         public static void PlanGrass(Plan p, GenParams g, Rng rng)
         {
             for (int i = 0; i < p.N; ++i)
-                p.Grass[i] = p.K[i] == Kind.Floor && !p.Fert[i] && !p.Border[i]
+                p.Grass[i] = p.K[i] == Plan.Open && !p.Fert[i] && !p.Border[i]
                              && rng.Percent(g.GrassChance);
         }
 

@@ -55,7 +55,7 @@ namespace UngodlyReignfallMapGen
             // The small bias stops float error such as 2.9999 from flooring one stock texel too
             // low.
             int a = (int)Math.Floor(StockI(i) + 0.0001f), b = (int)Math.Floor(StockJ(j) + 0.0001f);
-            if (Ext == OverlayExtension.Mirror)
+            if (Ext == OverlayExtension.MirrorTile)
             {
                 int extI = H0 * Res0, extJ = W0 * Res0;
                 if (a < 0 || a >= extI) a = Mirror(a, extI);
