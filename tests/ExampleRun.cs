@@ -18,7 +18,7 @@ namespace Tests
         {
             Dir = Path.Combine(Path.GetTempPath(), "mapgen-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Dir, "BepInEx", "config"));
-            if (settings.Length > 0) File.WriteAllLines(Path.Combine(Dir, Cfg), settings);
+            if (settings.Length > 0) System.IO.File.WriteAllLines(Path.Combine(Dir, Cfg), settings);
         }
 
         public string Run(params string[] script)

@@ -1,0 +1,64 @@
+// Stand-in for BepInEx's plug-in base class, its attributes and Paths.
+using System;
+using System.IO;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+
+namespace BepInEx
+{
+    /// <summary>Base of every plug-in: gives it a log source and a config file named after its metadata.</summary>
+    public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
+    {
+        protected BaseUnityPlugin()
+        {
+            var meta = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin), false);
+            if (meta == null)
+                throw new InvalidOperationException("Plugin type " + GetType().FullName + " has no BepInPlugin attribute.");
+            Logger = BepInEx.Logging.Logger.CreateLogSource(meta.Name);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);
+        }
+
+        protected ManualLogSource Logger { get; }
+
+        protected ConfigFile Config { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+    public class BepInPlugin : Attribute
+    {
+        public BepInPlugin(string GUID, string Name, string Version)
+        {
+            this.GUID = GUID;
+            this.Name = Name;
+            // An unparsable version is kept as null rather than failing the plug-in's load.
+            System.Version v;
+            this.Version = System.Version.TryParse(Version, out v) ? v : null;
+        }
+
+        public string GUID { get; protected set; }
+
+        public string Name { get; protected set; }
+
+        public Version Version { get; protected set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class BepInProcess : Attribute
+    {
+        public BepInProcess(string ProcessName)
+        {
+            this.ProcessName = ProcessName;
+        }
+
+        public string ProcessName { get; protected set; }
+    }
+
+    public static class Paths
+    {
+        // Read on each use: the loader lives in the folder the game was started from.
+        public static string ConfigPath
+        {
+            get { return Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config"); }
+        }
+    }
+}
