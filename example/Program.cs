@@ -174,6 +174,7 @@ namespace Example
         {
             foreach (var kv in Hub().OrderBy(k => k.Key, StringComparer.Ordinal))
                 Console.WriteLine("[Hub] " + kv.Key + " = " + Convert.ToString(kv.Value, CultureInfo.InvariantCulture));
+            Console.WriteLine("[Hub] cursor: visible " + (Cursor.visible ? "true" : "false") + ", lock " + Cursor.lockState);
             Console.WriteLine("[Hub] game paused: " + (TimeManager.instance.devPause ? "true" : "false"));
         }
 
