@@ -22,59 +22,37 @@ namespace BepInEx.Configuration
             return other != null && string.Equals(Section, other.Section) && string.Equals(Key, other.Key);
         }
 
-        public override bool Equals(object obj) { return Equals(obj as ConfigDefinition); }
-
         public override int GetHashCode()
         {
             unchecked
             {
-                return ((Section ?? string.Empty).GetHashCode() * 397) ^ (Key ?? string.Empty).GetHashCode();
+                return (Section.GetHashCode() * 397) ^ Key.GetHashCode();
             }
         }
-
-        public override string ToString() { return Section + "." + Key; }
     }
 
     public class ConfigDescription
     {
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
-            Description = description ?? string.Empty;
+            Description = description;
             AcceptableValues = acceptableValues;
-            Tags = tags ?? new object[0];
         }
 
         public string Description { get; }
 
         public AcceptableValueBase AcceptableValues { get; }
-
-        public object[] Tags { get; }
-
-        public static ConfigDescription Empty { get { return new ConfigDescription(string.Empty); } }
     }
 
     public abstract class AcceptableValueBase
     {
-        protected AcceptableValueBase(Type valueType)
-        {
-            ValueType = valueType;
-        }
-
-        public Type ValueType { get; }
-
         public abstract object Clamp(object value);
-
-        public abstract bool IsValid(object value);
     }
 
     public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
     {
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
-            if (maxValue == null) throw new ArgumentNullException("maxValue");
-            if (minValue == null) throw new ArgumentNullException("minValue");
-            if (minValue.CompareTo(maxValue) > 0)
-                throw new ArgumentException("minValue must be lower than maxValue");
             MinValue = minValue;
             MaxValue = maxValue;
         }
@@ -85,16 +63,9 @@ namespace BepInEx.Configuration
 
         public override object Clamp(object value)
         {
-            // Values of another type are left for the entry's conversion to reject.
-            if (!(value is T)) return value;
             if (MinValue.CompareTo(value) > 0) return MinValue;
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
-        }
-
-        public override bool IsValid(object value)
-        {
-            return value is T && MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
         }
     }
 
@@ -108,7 +79,7 @@ namespace BepInEx.Configuration
             Definition = definition;
             SettingType = settingType;
             DefaultValue = defaultValue;
-            Description = configDescription ?? ConfigDescription.Empty;
+            Description = configDescription;
         }
 
         public ConfigFile ConfigFile { get; }
@@ -121,7 +92,7 @@ namespace BepInEx.Configuration
 
         public object DefaultValue { get; }
 
-        /// <summary>Set converts the value to the setting's type and clamps it.</summary>
+        /// <summary>Set takes a value of the setting's type and clamps it.</summary>
         public abstract object BoxedValue { get; set; }
 
         protected object ClampValue(object value)
@@ -150,9 +121,6 @@ namespace BepInEx.Configuration
             _value = (T)ClampValue(defaultValue);
         }
 
-        /// <summary>Raised when Value really changes.</summary>
-        public event EventHandler SettingChanged;
-
         public T Value
         {
             get { return _value; }
@@ -162,7 +130,7 @@ namespace BepInEx.Configuration
         public override object BoxedValue
         {
             get { return _value; }
-            set { Value = (T)ConfigValue.Convert(value, typeof(T)); }
+            set { Value = (T)value; }
         }
 
         internal override void SetSerializedValue(string text)
@@ -173,14 +141,7 @@ namespace BepInEx.Configuration
 
         private void SetValue(T value, bool save)
         {
-            T v = (T)ClampValue(value);
-            bool changed = !Equals(_value, v);
-            _value = v;
-            if (changed)
-            {
-                EventHandler h = SettingChanged;
-                if (h != null) h(this, EventArgs.Empty);
-            }
+            _value = (T)ClampValue(value);
             if (save && ConfigFile.SaveOnConfigSet) ConfigFile.Save();
         }
     }
@@ -190,10 +151,8 @@ namespace BepInEx.Configuration
     {
         public static string ToText(object value, Type type)
         {
-            if (value == null) return string.Empty;
             if (type == typeof(bool)) return (bool)value ? "true" : "false";
             if (type == typeof(float)) return ((float)value).ToString("R", CultureInfo.InvariantCulture);
-            if (type == typeof(double)) return ((double)value).ToString("R", CultureInfo.InvariantCulture);
             if (type.IsEnum) return value.ToString();
             return System.Convert.ToString(value, CultureInfo.InvariantCulture);
         }
@@ -201,13 +160,11 @@ namespace BepInEx.Configuration
         public static bool TryParse(string text, Type type, out object value)
         {
             value = null;
-            text = (text ?? string.Empty).Trim();
+            text = text.Trim();
             try
             {
-                if (type == typeof(string)) { value = text; return true; }
                 if (type.IsEnum)
                 {
-                    if (text.Length == 0) return false;
                     value = Enum.Parse(type, text, true);
                     return true;
                 }
@@ -225,14 +182,9 @@ namespace BepInEx.Configuration
                     value = f;
                     return true;
                 }
-                if (type == typeof(int))
-                {
-                    int i;
-                    if (!int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out i)) return false;
-                    value = i;
-                    return true;
-                }
-                value = System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+                int i;
+                if (!int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out i)) return false;
+                value = i;
                 return true;
             }
             catch (Exception)
@@ -241,22 +193,6 @@ namespace BepInEx.Configuration
                 value = null;
                 return false;
             }
-        }
-
-        public static object Convert(object value, Type type)
-        {
-            if (value == null) throw new ArgumentNullException("value");
-            if (type.IsInstanceOfType(value)) return value;
-            var s = value as string;
-            if (s != null)
-            {
-                object parsed;
-                if (TryParse(s, type, out parsed)) return parsed;
-                throw new FormatException("Cannot read '" + s + "' as " + type.Name + ".");
-            }
-            if (type.IsEnum)
-                return Enum.ToObject(type, System.Convert.ChangeType(value, Enum.GetUnderlyingType(type), CultureInfo.InvariantCulture));
-            return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
     }
 }

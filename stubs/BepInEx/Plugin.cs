@@ -12,10 +12,8 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             var meta = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin), false);
-            if (meta == null)
-                throw new InvalidOperationException("Plugin type " + GetType().FullName + " has no BepInPlugin attribute.");
             Logger = BepInEx.Logging.Logger.CreateLogSource(meta.Name);
-            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), meta);
         }
 
         protected ManualLogSource Logger { get; }
@@ -30,9 +28,7 @@ namespace BepInEx
         {
             this.GUID = GUID;
             this.Name = Name;
-            // An unparsable version is kept as null rather than failing the plug-in's load.
-            System.Version v;
-            this.Version = System.Version.TryParse(Version, out v) ? v : null;
+            this.Version = new System.Version(Version);
         }
 
         public string GUID { get; protected set; }
@@ -47,10 +43,7 @@ namespace BepInEx
     {
         public BepInProcess(string ProcessName)
         {
-            this.ProcessName = ProcessName;
         }
-
-        public string ProcessName { get; protected set; }
     }
 
     public static class Paths

@@ -7,7 +7,7 @@ namespace UngodlyReignfallMapGen.Vendor
     {
         public enum NoiseType { OpenSimplex2 }
 
-        public enum FractalType { None, FBm, Ridged }
+        public enum FractalType { FBm, Ridged }
 
         public enum DomainWarpType { OpenSimplex2 }
 
@@ -24,12 +24,10 @@ namespace UngodlyReignfallMapGen.Vendor
         private static readonly float[] GradY = new float[GradCount];
 
         private readonly int _seed;
-        private NoiseType _noiseType = NoiseType.OpenSimplex2;
-        private FractalType _fractalType = FractalType.None;
-        private DomainWarpType _warpType = DomainWarpType.OpenSimplex2;
-        private int _octaves = 3;
-        private float _frequency = 0.01f;
-        private float _warpAmp = 1f;
+        private FractalType _fractalType;
+        private int _octaves;
+        private float _frequency;
+        private float _warpAmp;
 
         static FastNoiseLite()
         {
@@ -47,15 +45,15 @@ namespace UngodlyReignfallMapGen.Vendor
             _seed = seed;
         }
 
-        public void SetNoiseType(NoiseType noiseType) { _noiseType = noiseType; }
+        public void SetNoiseType(NoiseType noiseType) { }
 
         public void SetFractalType(FractalType fractalType) { _fractalType = fractalType; }
 
-        public void SetFractalOctaves(int octaves) { _octaves = Math.Max(1, octaves); }
+        public void SetFractalOctaves(int octaves) { _octaves = octaves; }
 
         public void SetFrequency(float frequency) { _frequency = frequency; }
 
-        public void SetDomainWarpType(DomainWarpType domainWarpType) { _warpType = domainWarpType; }
+        public void SetDomainWarpType(DomainWarpType domainWarpType) { }
 
         public void SetDomainWarpAmp(float domainWarpAmp) { _warpAmp = domainWarpAmp; }
 
@@ -64,12 +62,7 @@ namespace UngodlyReignfallMapGen.Vendor
         {
             x *= _frequency;
             y *= _frequency;
-            switch (_fractalType)
-            {
-                case FractalType.FBm: return FBm(x, y);
-                case FractalType.Ridged: return Ridged(x, y);
-                default: return Single(_seed, x, y);
-            }
+            return _fractalType == FractalType.FBm ? FBm(x, y) : Ridged(x, y);
         }
 
         // Moves (x, y) by amp times two independent noise samples taken at the frequency.

@@ -20,13 +20,11 @@ public enum NeutralCampTier
 public class ResourceDeposit : MonoBehaviour
 {
     public ResourceDepositType depositType;
-    public WorldMapTile tile;
 
     // The two flags are the game's (sound, effects); this stand-in ignores them.
     public ResourceDeposit CloneAndPlace(WorldMapTile tile, bool a, bool b)
     {
         ResourceDeposit d = Instantiate(this, tile.position, Quaternion.identity);
-        d.tile = tile;
         EntityManager.instance.allResourceDeposits.Add(d);
         return d;
     }
@@ -92,7 +90,7 @@ public class GlobalBuildings
     {
         foreach (NeutralCamp c in neutralCamps)
         {
-            if (c != null && c.campName == name)
+            if (c.campName == name)
             {
                 return c;
             }
@@ -103,8 +101,8 @@ public class GlobalBuildings
     // The cave is placed on its own, never as a tier pick.
     public NeutralCamp GetRandomNeutralCampOfTier(NeutralCampTier tier)
     {
-        var of = neutralCamps.FindAll(c => c != null && c.tier == tier && c.campName != WorldMapGenerator.CaveName);
-        return of.Count > 0 ? of[Random.Range(0, of.Count)] : null;
+        var of = neutralCamps.FindAll(c => c.tier == tier && c.campName != WorldMapGenerator.CaveName);
+        return of[Random.Range(0, of.Count)];
     }
 }
 
@@ -138,23 +136,14 @@ public class TownManager : MonoBehaviour
 {
     public static TownManager instance;
 
-    public int neutralZoneTileCount;
-
     void Awake()
     {
         instance = this;
     }
 
-    // Plain: counts the tiles within two of any camp.
+    // The game marks the tiles around its camps here; nothing in this stand-in reads them.
     public void UpdateNeutralZoneTiles()
     {
-        WorldMapManager wm = WorldMapManager.instance;
-        var zone = new HashSet<WorldMapTile>();
-        foreach (NeutralCamp c in FindObjectsOfType<NeutralCamp>())
-        {
-            zone.UnionWith(wm.GetTilesAround(wm.GetTileAtPosition(c.transform.position), 2, true));
-        }
-        neutralZoneTileCount = zone.Count;
     }
 }
 
@@ -174,24 +163,14 @@ public class ControlManager : MonoBehaviour
     public void StartPlacing(int q, int r)
     {
         WorldMapManager wm = WorldMapManager.instance;
-        var touched = new List<WorldMapTile>();
-        if (currentConstructBuilding != null)
-        {
-            touched.AddRange(currentConstructBuilding.occupyingTiles);
-            Destroy(currentConstructBuilding.gameObject);
-        }
         WorldMapTile tile = new TileCoord(q, r).GetTile();
         var b = new GameObject("PlacingBuilding").AddComponent<Building>();
-        if (tile != null)
-        {
-            b.transform.position = tile.position;
-            b.occupyingTiles = wm.GetTilesAround(tile, 1, true);
-        }
+        b.transform.position = tile.position;
+        b.occupyingTiles = wm.GetTilesAround(tile, 1, true);
         currentConstructBuilding = b;
         hoverTile = tile;
-        touched.AddRange(b.occupyingTiles);
-        // The old footprint's highlights go out, the new one's come on.
-        foreach (WorldMapTile t in touched)
+        // The new footprint's highlights come on.
+        foreach (WorldMapTile t in b.occupyingTiles)
         {
             t.UpdateHighlight();
         }

@@ -19,10 +19,6 @@ namespace LPWAsset
         public void Generate()
         {
             MeshFilter mf = GetComponent<MeshFilter>();
-            if (mf == null)
-            {
-                return;
-            }
             Mesh mesh = mf.sharedMesh;
             if (mesh == null)
             {
@@ -68,30 +64,21 @@ public class TerritoryTileOverlay : MonoBehaviour
 
     void Awake()
     {
-        // The scene wires these; found here when the component is added after its children.
-        if (meshRend == null)
-        {
-            meshRend = GetComponentInChildren<Renderer>();
-        }
-        if (overlayCamera == null)
-        {
-            overlayCamera = GetComponentInChildren<Camera>();
-        }
+        // Found among its children, which the scene adds before the component.
+        meshRend = GetComponentInChildren<Renderer>();
+        overlayCamera = GetComponentInChildren<Camera>();
         InitTexture();
     }
 
     // One texel a tile of the live grid; the old texture is left to the caller.
     void InitTexture()
     {
-        WorldMapNav nav = WorldMapManager.instance != null ? WorldMapManager.instance.mapNav : null;
-        int w = nav != null ? nav.mapHorizontalSize : WorldMapManager.StockSize;
-        int h = nav != null ? nav.mapVerticalSize : WorldMapManager.StockSize;
+        WorldMapNav nav = WorldMapManager.instance.mapNav;
+        int w = nav.mapHorizontalSize;
+        int h = nav.mapVerticalSize;
         overlayTexture = new Texture2D(w, h);
         overlayTexture.SetPixels(new Color[w * h]);
         overlayTexture.Apply();
-        if (meshRend != null)
-        {
-            meshRend.material.mainTexture = overlayTexture;
-        }
+        meshRend.material.mainTexture = overlayTexture;
     }
 }

@@ -91,10 +91,7 @@ public class WorldMapGenerator : MonoBehaviour
         }
 
         HashSet<WorldMapTile> campTiles = PlaceCamps(wm, keep);
-        if (TownManager.instance != null)
-        {
-            TownManager.instance.UpdateNeutralZoneTiles();
-        }
+        TownManager.instance.UpdateNeutralZoneTiles();
 
         // Deposits on free floor.
         var free = new List<WorldMapTile>();
@@ -125,25 +122,19 @@ public class WorldMapGenerator : MonoBehaviour
         {
             t.UpdateTile(false);
         }
-        if (groundModel != null)
-        {
-            groundModel.RandomizeGroundOverlay();
-            groundModel.UpdateGroundTexture();
-        }
+        groundModel.RandomizeGroundOverlay();
+        groundModel.UpdateGroundTexture();
         CombineCliffModels();
         UpdateNavObstacles();
-        if (Minimap.instance != null)
-        {
-            Minimap.instance.UpdateBaseMap();
-            Minimap.instance.UpdateResourceMap();
-        }
+        Minimap.instance.UpdateBaseMap();
+        Minimap.instance.UpdateResourceMap();
     }
 
     // Camps sit more than 21 tiles from the keep and 2 from the edge; their ground is cleared.
     HashSet<WorldMapTile> PlaceCamps(WorldMapManager wm, WorldMapTile keep)
     {
         int w = wm.mapNav.mapHorizontalSize, h = wm.mapNav.mapVerticalSize;
-        int kq = keep != null ? keep.q : w / 2, kr = keep != null ? keep.r : h / 2;
+        int kq = keep.q, kr = keep.r;
         var spots = new List<WorldMapTile>();
         foreach (WorldMapTile t in allTiles)
         {
@@ -170,10 +161,6 @@ public class WorldMapGenerator : MonoBehaviour
         var used = new HashSet<WorldMapTile>();
         foreach (NeutralCamp prefab in prefabs)
         {
-            if (prefab == null || spots.Count == 0)
-            {
-                continue;
-            }
             WorldMapTile at = spots[Random.Range(0, spots.Count)];
             NeutralCamp camp = Instantiate(prefab, at.position, Quaternion.identity);
             camp.Init();
@@ -191,7 +178,7 @@ public class WorldMapGenerator : MonoBehaviour
 
     static void PlaceDeposits(List<WorldMapTile> free, ResourceDeposit prefab, int count)
     {
-        for (int i = 0; i < count && free.Count > 0 && prefab != null; i++)
+        for (int i = 0; i < count; i++)
         {
             int k = Random.Range(0, free.Count);
             WorldMapTile t = free[k];
@@ -224,10 +211,7 @@ public class WorldMapGenerator : MonoBehaviour
         {
             t.UpdateTile(false);
         }
-        if (groundModel != null)
-        {
-            groundModel.UpdateGroundTexture();
-        }
+        groundModel.UpdateGroundTexture();
     }
 
     // One object per blade: this is the slow part the plug-in batches.
@@ -237,15 +221,11 @@ public class WorldMapGenerator : MonoBehaviour
         WorldMapManager wm = WorldMapManager.instance;
         foreach (WorldMapTile tile in wm.allTiles)
         {
-            if (tile == null || (!tile.fertile && !tile.hasGrass))
+            if (!tile.fertile && !tile.hasGrass)
             {
                 continue;
             }
             List<GameObject> models = tile.fertile ? grassFertileModels : grassModels;
-            if (models.Count == 0)
-            {
-                continue;
-            }
             int n = Random.Range(30, 50);
             for (int k = 0; k < n; k++)
             {
@@ -268,7 +248,7 @@ public class WorldMapGenerator : MonoBehaviour
         WorldMapManager wm = WorldMapManager.instance;
         foreach (WorldMapTile tile in wm.allTiles)
         {
-            if (tile == null || tile.resourceDeposit == null)
+            if (tile.resourceDeposit == null)
             {
                 continue;
             }
@@ -278,10 +258,6 @@ public class WorldMapGenerator : MonoBehaviour
                 continue;
             }
             List<GameObject> models = type == ResourceDepositType.Stone ? stoneModels : ironModels;
-            if (models.Count == 0)
-            {
-                continue;
-            }
             int n = Random.Range(40, 50);
             for (int k = 0; k < n; k++)
             {
@@ -297,10 +273,7 @@ public class WorldMapGenerator : MonoBehaviour
     {
         foreach (GameObject go in combinedModels)
         {
-            if (go != null)
-            {
-                Destroy(go);
-            }
+            Destroy(go);
         }
         combinedModels.Clear();
     }

@@ -33,7 +33,7 @@ public class GroundModel : MonoBehaviour
 
     public void RandomizeGroundOverlay()
     {
-        groundOverlayIndex = Random.Range(0, Mathf.Max(1, groundOverlayTextures.Count));
+        groundOverlayIndex = Random.Range(0, groundOverlayTextures.Count);
         perlinOffsetX = Random.Range(0f, 1000f);
     }
 
@@ -44,12 +44,8 @@ public class GroundModel : MonoBehaviour
         WorldMapNav nav = WorldMapManager.instance.mapNav;
         int w = nav.mapHorizontalSize, h = nav.mapVerticalSize, res = tileResolution;
         int tw = w * res, th = h * res;
-        Texture2D ov = null;
-        if (groundOverlayTextures.Count > 0)
-        {
-            ov = groundOverlayTextures[Mathf.Clamp(groundOverlayIndex, 0, groundOverlayTextures.Count - 1)];
-        }
-        Color32[] ovPx = ov != null ? ov.GetPixels32() : null;
+        Texture2D ov = groundOverlayTextures[groundOverlayIndex];
+        Color32[] ovPx = ov.GetPixels32();
         var px = new Color[tw * th];
         for (int y = 0; y < th; y++)
         {
@@ -58,18 +54,11 @@ public class GroundModel : MonoBehaviour
                 var t = (WorldMapTile)nav.grid[(y / res) * w + x / res];
                 List<GroundColor> list = t.isBorderTile ? tileColorsBorder : t.fertile ? tileColorsFertile : tileColorsBaseGround;
                 float noise = Mathf.PerlinNoise(perlinOffsetX + x / (float)tw * noiseScale, perlinOffsetX + y / (float)th * noiseScale);
-                Color c = defaultColor;
-                if (list.Count > 0)
-                {
-                    GroundColor gc = list[t.visualData.variant % list.Count];
-                    c = Color.Lerp(gc.colorA, gc.colorB, noise);
-                }
+                GroundColor gc = list[t.visualData.variant % list.Count];
+                Color c = Color.Lerp(gc.colorA, gc.colorB, noise);
                 float f = t.fertile ? 1f : t.visualData.darkness;
-                if (ovPx != null)
-                {
-                    int ox = (groundoverlayFlip ? y : x) % ov.width, oy = (groundoverlayFlip ? x : y) % ov.height;
-                    f *= ovPx[oy * ov.width + ox].r / 255f + 0.5f;
-                }
+                int ox = x % ov.width, oy = y % ov.height;
+                f *= ovPx[oy * ov.width + ox].r / 255f + 0.5f;
                 px[y * tw + x] = new Color(c.r * f, c.g * f, c.b * f, t.isWater ? 0f : 1f);
             }
         }

@@ -53,10 +53,7 @@ public class GameManager : MonoBehaviour
     {
         isLoading = true;
         loadingFramesLeft = LoadingFrames;
-        if (GameGUI.instance != null && GameGUI.instance.loadingScreen != null)
-        {
-            GameGUI.instance.loadingScreen.Show();
-        }
+        GameGUI.instance.loadingScreen.Show();
         SceneManager.LoadScene("World");
     }
 }
@@ -83,15 +80,7 @@ public class InputManager : MonoBehaviour
 {
     public static InputManager instance;
 
-    public KeyCode cameraForward = KeyCode.W;
-    public KeyCode cameraLeft = KeyCode.A;
-    public KeyCode cameraBack = KeyCode.S;
-    public KeyCode cameraRight = KeyCode.D;
-    public KeyCode rotateLeft = KeyCode.Q;
-    public KeyCode rotateRight = KeyCode.E;
     public KeyCode pause = KeyCode.Space;
-    public KeyCode menu = KeyCode.Escape;
-    public KeyCode overlay = KeyCode.Tab;
     public KeyCode[] hotbar =
     {
         KeyCode.Alpha1, KeyCode.Alpha2, KeyCode.Alpha3, KeyCode.Alpha4, KeyCode.Alpha5,

@@ -1,4 +1,4 @@
-// Stand-in for the game's world map manager: the stock 80 x 80 grid, its lookups and bounds.
+// Stand-in for the game's world map manager: the stock 80 x 80 grid and its lookups.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -60,10 +60,6 @@ public class WorldMapManager : MonoBehaviour
     {
         foreach (WorldMapTile t in allTiles)
         {
-            if (t == null)
-            {
-                continue;
-            }
             t.ResetTile();
             t.hasGrass = false;
         }
@@ -75,29 +71,18 @@ public class WorldMapManager : MonoBehaviour
         {
             Destroy(d.gameObject);
         }
-        if (EntityManager.instance != null)
-        {
-            EntityManager.instance.allResourceDeposits.Clear();
-            EntityManager.instance.roadTiles.Clear();
-        }
+        EntityManager.instance.allResourceDeposits.Clear();
+        EntityManager.instance.roadTiles.Clear();
     }
 
     public WorldMapTile GetTileAtPosition(Vector3 pos)
     {
-        if (mapNav == null || mapNav.grid == null || mapNav.grid.Length == 0)
-        {
-            return null;
-        }
         WorldMapTile first = mapNav.grid[0] as WorldMapTile;
-        if (first == null)
-        {
-            return null;
-        }
         Vector3 p0 = first.position;
         int q = Mathf.RoundToInt((pos.x - p0.x) / mapNav.nodeSize);
         int r = Mathf.RoundToInt((pos.z - p0.z) / mapNav.nodeSize);
         int idx = mapNav.NodeIdx(q, r);
-        return idx >= 0 && idx < mapNav.grid.Length ? mapNav.grid[idx] as WorldMapTile : null;
+        return idx >= 0 ? mapNav.grid[idx] as WorldMapTile : null;
     }
 
     // The game's own search: every cell of the square is looked up by scanning all tiles.
@@ -116,7 +101,7 @@ public class WorldMapManager : MonoBehaviour
                 for (int i = 0; i < allTiles.Count; i++)
                 {
                     WorldMapTile t = allTiles[i];
-                    if ((object)t != null && t.q == x && t.r == y)
+                    if (t.q == x && t.r == y)
                     {
                         list.Add(t);
                         break;
@@ -145,10 +130,6 @@ public class WorldMapManager : MonoBehaviour
     {
         foreach (WorldMapTile t in allTiles)
         {
-            if (t == null)
-            {
-                continue;
-            }
             if (t.GetTileInDirection(TileDirection.North) == null || t.GetTileInDirection(TileDirection.East) == null
                 || t.GetTileInDirection(TileDirection.South) == null || t.GetTileInDirection(TileDirection.West) == null)
             {
@@ -157,28 +138,11 @@ public class WorldMapManager : MonoBehaviour
         }
     }
 
+    // The world area the tiles cover, from the first and last tile plus half a node.
     void UpdateMapBounds()
     {
-        bool any = false;
-        Bounds b = new Bounds();
-        foreach (WorldMapTile t in allTiles)
-        {
-            if (t == null)
-            {
-                continue;
-            }
-            if (!any)
-            {
-                b = new Bounds(t.position, Vector3.zero);
-                any = true;
-            }
-            else
-            {
-                b.Encapsulate(t.position);
-            }
-        }
-        float node = mapNav != null ? mapNav.nodeSize : StockNodeSize;
-        // Tile centres plus half a node on each side give the map's outer edge.
-        mapBounds = new Bounds(b.center, b.size + new Vector3(node, 0f, node));
+        float half = mapNav.nodeSize * 0.5f;
+        Vector3 a = allTiles[0].position, b = allTiles[allTiles.Count - 1].position;
+        mapBounds = new Bounds((a + b) * 0.5f, new Vector3(b.x - a.x + 2f * half, 0f, b.z - a.z + 2f * half));
     }
 }

@@ -9,15 +9,13 @@ namespace UnityEngine.AI
     public enum CollectObjects
     {
         All,
-        Volume,
-        Children
+        Volume
     }
 
     public class NavMeshSurface : MonoBehaviour
     {
         public CollectObjects collectObjects;
         public Vector3 size;
-        public Vector3 center;
     }
 }
 
@@ -28,14 +26,13 @@ public class LocalNavMeshBuilder : MonoBehaviour
     public float buildVoxelSize = 0.5f;
     public NavMeshData m_NavMesh;
     AsyncOperation m_Operation;
-    NavMeshDataInstance m_Instance;
     Vector3 m_BakedSize;
 
     // The first bake is done at once, so agents enabled afterwards stand on it.
     void OnEnable()
     {
         m_NavMesh = new NavMeshData();
-        m_Instance = NavMesh.AddNavMeshData(m_NavMesh);
+        NavMesh.AddNavMeshData(m_NavMesh);
         NavMeshBuilder.UpdateNavMeshData(m_NavMesh, Settings(), new List<NavMeshBuildSource>(), Volume());
         m_BakedSize = m_Size;
     }
@@ -57,8 +54,7 @@ public class LocalNavMeshBuilder : MonoBehaviour
 
     Bounds Volume()
     {
-        Vector3 centre = m_Tracked != null ? m_Tracked.position : transform.position;
-        return new Bounds(centre, m_Size);
+        return new Bounds(transform.position, m_Size);
     }
 }
 

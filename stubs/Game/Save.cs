@@ -27,10 +27,6 @@ public class MapSaveData
         var data = new MapSaveData();
         foreach (WorldMapTile t in WorldMapManager.instance.allTiles)
         {
-            if (t == null)
-            {
-                continue;
-            }
             data.tileDataList.Add(new TileSaveData
             {
                 coord = new TileCoord(t.q, t.r),
@@ -64,10 +60,6 @@ public class MapSaveData
         for (int i = 1; i < lines.Length; i++)
         {
             string[] f = lines[i].Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
-            if (f.Length < 7)
-            {
-                continue;
-            }
             data.tileDataList.Add(new TileSaveData
             {
                 coord = new TileCoord(I(f[0]), I(f[1])),
@@ -93,7 +85,7 @@ public class MapSaveData
         ResourceDepositPrefabs pfs = Global.instance.items.resourceDepositPrefabs;
         foreach (TileSaveData d in tileDataList)
         {
-            WorldMapTile t = d.coord != null ? d.coord.GetTile() : null;
+            WorldMapTile t = d.coord.GetTile();
             if (t == null)
             {
                 continue;
@@ -102,10 +94,9 @@ public class MapSaveData
             t.isWater = d.water;
             t.fertile = d.fertile;
             t.hasGrass = d.grass;
-            ResourceDeposit prefab = d.deposit >= 0 ? pfs.GetPrefab((ResourceDepositType)d.deposit) : null;
-            if (prefab != null)
+            if (d.deposit >= 0)
             {
-                t.resourceDeposit = prefab.CloneAndPlace(t, false, false);
+                t.resourceDeposit = pfs.GetPrefab((ResourceDepositType)d.deposit).CloneAndPlace(t, false, false);
             }
         }
         foreach (WorldMapTile t in wm.allTiles)
@@ -114,15 +105,9 @@ public class MapSaveData
         }
         gen.GenerateGrassModels();
         gen.GenerateDepositModels();
-        if (gen.groundModel != null)
-        {
-            gen.groundModel.UpdateGroundTexture();
-        }
-        if (Minimap.instance != null)
-        {
-            Minimap.instance.UpdateBaseMap();
-            Minimap.instance.UpdateResourceMap();
-        }
+        gen.groundModel.UpdateGroundTexture();
+        Minimap.instance.UpdateBaseMap();
+        Minimap.instance.UpdateResourceMap();
     }
 
     static string B(bool b)

@@ -24,15 +24,10 @@ namespace MapNavKit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int NodeIdx(int q, int r)
         {
-            if (grid == null)
-            {
-                return -1;
-            }
             for (int i = 0; i < grid.Length; i++)
             {
                 MapNavNode n = grid[i];
-                // Plain reference test: the grid never holds destroyed nodes.
-                if ((object)n != null && n.q == q && n.r == r)
+                if (n.q == q && n.r == r)
                 {
                     return n.idx;
                 }
@@ -57,11 +52,6 @@ public enum TileDirection
 
 public class TileCliffData
 {
-    public bool north;
-    public bool east;
-    public bool south;
-    public bool west;
-    public int variant;
 }
 
 public class TileVisualData
@@ -102,10 +92,7 @@ public class WorldMapTile : MapNavKit.MapNavNode
         hasGrass = false;
         if (resourceDeposit != null)
         {
-            if (EntityManager.instance != null)
-            {
-                EntityManager.instance.allResourceDeposits.Remove(resourceDeposit);
-            }
+            EntityManager.instance.allResourceDeposits.Remove(resourceDeposit);
             Destroy(resourceDeposit.gameObject);
         }
         resourceDeposit = null;
@@ -128,11 +115,8 @@ public class WorldMapTile : MapNavKit.MapNavNode
         if (hasCliff && cliffModel == null)
         {
             WorldMapGenerator gen = WorldMapGenerator.instance;
-            if (gen != null && gen.cliffPrefab != null)
-            {
-                cliffModel = Instantiate(gen.cliffPrefab, position, Quaternion.identity,
-                    WorldMapManager.instance.tileObjectHolder);
-            }
+            cliffModel = Instantiate(gen.cliffPrefab, position, Quaternion.identity,
+                WorldMapManager.instance.tileObjectHolder);
         }
         else if (!hasCliff && cliffModel != null)
         {
@@ -145,10 +129,6 @@ public class WorldMapTile : MapNavKit.MapNavNode
     public void Init()
     {
         WorldMapManager wm = WorldMapManager.instance;
-        if (highlight != null || wm == null || wm.tileHighlightPrefab == null)
-        {
-            return;
-        }
         highlight = Instantiate(wm.tileHighlightPrefab, position, Quaternion.identity, wm.tileObjectHolder);
         highlight.tile = this;
         highlight.gameObject.SetActive(false);
@@ -162,8 +142,7 @@ public class WorldMapTile : MapNavKit.MapNavNode
             return;
         }
         ControlManager cm = ControlManager.instance;
-        bool show = cm != null && cm.currentConstructBuilding != null
-            && cm.currentConstructBuilding.occupyingTiles.Contains(this);
+        bool show = cm.currentConstructBuilding.occupyingTiles.Contains(this);
         highlight.gameObject.SetActive(show);
     }
 
@@ -189,7 +168,7 @@ public class WorldMapTile : MapNavKit.MapNavNode
         for (int i = 0; i < all.Count; i++)
         {
             WorldMapTile t = all[i];
-            if ((object)t != null && t.q == x && t.r == y)
+            if (t.q == x && t.r == y)
             {
                 return t;
             }
@@ -214,15 +193,11 @@ public class TileCoord
     public WorldMapTile GetTile()
     {
         WorldMapManager wm = WorldMapManager.instance;
-        if (wm == null || wm.mapNav == null || wm.mapNav.grid == null)
-        {
-            return null;
-        }
         MapNavKit.MapNavNode[] grid = wm.mapNav.grid;
         for (int i = 0; i < grid.Length; i++)
         {
             MapNavKit.MapNavNode n = grid[i];
-            if ((object)n != null && n.q == q && n.r == r)
+            if (n.q == q && n.r == r)
             {
                 return n as WorldMapTile;
             }

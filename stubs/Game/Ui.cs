@@ -30,7 +30,7 @@ public class LoadingScreen : MonoBehaviour
     void Update()
     {
         // The fade starts once loading is over, and holds while someone pauses it.
-        if ((GameManager.instance != null && GameManager.instance.isLoading) || pauseFade)
+        if (GameManager.instance.isLoading || pauseFade)
         {
             return;
         }

@@ -9,14 +9,7 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
         DontUnloadUnusedAsset = 32,
-        DontSave = 52,
         HideAndDontSave = 61
     }
 
@@ -46,8 +39,6 @@ namespace UnityEngine
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return m_InstanceID; }
 
-        internal static IEnumerable<Object> Live { get { return s_Live.ToArray(); } }
-
         internal static bool Alive(Object o) { return !ReferenceEquals(o, null) && !o.m_Destroyed; }
 
         // A destroyed object equals null, as in the engine.
@@ -70,20 +61,11 @@ namespace UnityEngine
             return Compare(this, (Object)other);
         }
         public override int GetHashCode() { return m_InstanceID; }
-        public override string ToString() { return m_Destroyed ? "null" : name + " (" + GetType().FullName + ")"; }
 
         protected internal virtual void OnEngineDestroy() { }
         protected internal virtual void OnEngineClone(Object source) { }
 
         // ---------------- Find ----------------
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            var found = new List<Object>();
-            foreach (Object o in s_Live.Items)
-                if (o != null && type.IsInstanceOfType(o) && Findable(o)) found.Add(o);
-            return found.ToArray();
-        }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
@@ -96,23 +78,10 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (Object o in s_Live.Items)
-            {
-                var t = o as T;
-                if (!ReferenceEquals(t, null) && Findable(o)) return t;
-            }
-            return null;
-        }
-
-        // Components count only on active scene objects (and enabled, for Behaviours); other objects always.
+        // Components count only on active scene objects (and enabled, for Behaviours).
         static bool Findable(Object o)
         {
-            var go = o as GameObject;
-            if (!ReferenceEquals(go, null)) return go.IsLive;
             var c = o as Component;
-            if (ReferenceEquals(c, null)) return true;
             if (ReferenceEquals(c.m_GameObject, null) || !c.m_GameObject.IsLive) return false;
             var b = c as Behaviour;
             return ReferenceEquals(b, null) || b.enabled;
@@ -129,22 +98,12 @@ namespace UnityEngine
         // ---------------- Destroy ----------------
 
         public static void Destroy(Object obj) { DestroyNow(obj); }
-        public static void Destroy(Object obj, float t) { DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj) { DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyNow(obj); }
 
         static void DestroyNow(Object obj)
         {
             if (ReferenceEquals(obj, null) || obj.m_Destroyed || obj.m_Destroying) return;
             var go = obj as GameObject;
             if (!ReferenceEquals(go, null)) { DestroyGameObject(go); return; }
-            var c = obj as Component;
-            if (!ReferenceEquals(c, null))
-            {
-                // A GameObject being destroyed takes its components along.
-                if (ReferenceEquals(c.m_GameObject, null) || !c.m_GameObject.m_Destroying) DestroyComponent(c);
-                return;
-            }
             obj.m_Destroying = true;
             if (obj is ScriptableObject)
             {
@@ -187,21 +146,6 @@ namespace UnityEngine
             foreach (var child in go.transform.m_Children.ToArray()) Collect(child.m_GameObject, into);
         }
 
-        static void DestroyComponent(Component c)
-        {
-            if (c is Transform)
-            {
-                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-                return;
-            }
-            c.m_Destroying = true;
-            c.Refresh();
-            var mb = c as MonoBehaviour;
-            if (!ReferenceEquals(mb, null) && mb.m_Awoken) Messages.Send(mb, Msg.OnDestroy);
-            if (!ReferenceEquals(c.m_GameObject, null)) c.m_GameObject.m_Components.Remove(c);
-            Finish(c);
-        }
-
         static void Finish(Object o)
         {
             if (o.m_Destroyed) return;
@@ -213,30 +157,14 @@ namespace UnityEngine
 
         // ---------------- Instantiate ----------------
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, Vector3.zero, Quaternion.identity); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, Vector3.zero, Quaternion.identity); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, true, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, true, position, rotation); }
-        public static Object Instantiate(Object original) { return Clone(original, null, false, Vector3.zero, Quaternion.identity); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, position, rotation); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, position, rotation); }
 
-        static Object Clone(Object original, Transform parent, bool placed, Vector3 pos, Quaternion rot)
+        static Object Clone(Object original, Transform parent, Vector3 pos, Quaternion rot)
         {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var srcGo = original as GameObject;
             var srcComp = original as Component;
-            if (ReferenceEquals(srcGo, null) && ReferenceEquals(srcComp, null))
-            {
-                Object copy = (Object)original.MemberwiseClone();
-                Register(copy);
-                copy.name = original.name + "(Clone)";
-                copy.OnEngineClone(original);
-                if (copy is ScriptableObject)
-                {
-                    Messages.Send(copy, Msg.Awake);
-                    Messages.Send(copy, Msg.OnEnable);
-                }
-                return copy;
-            }
             if (ReferenceEquals(srcGo, null)) srcGo = srcComp.m_GameObject;
 
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
@@ -249,15 +177,15 @@ namespace UnityEngine
             Transform t = root.transform;
             if (ReferenceEquals(parent, null))
             {
-                // A root clone starts where the original stands in the world.
-                t.m_LocalPosition = placed ? pos : srcGo.transform.position;
-                t.m_LocalRotation = placed ? rot : srcGo.transform.rotation;
+                t.m_LocalPosition = pos;
+                t.m_LocalRotation = rot;
                 SceneManagement.SceneManager.AddRoot(root, SceneManagement.SceneManager.ActiveData);
             }
             else
             {
                 t.Attach(parent);
-                if (placed) { t.position = pos; t.rotation = rot; }
+                t.position = pos;
+                t.rotation = rot;
             }
             GameObject.RefreshTree(root);
             return map[original];
@@ -267,9 +195,6 @@ namespace UnityEngine
         {
             var go = new GameObject(src.name, false);
             map[src] = go;
-            go.hideFlags = src.hideFlags;
-            go.tag = src.tag;
-            go.layer = src.layer;
             go.m_ActiveSelf = src.m_ActiveSelf;
             Transform st = src.transform, t = go.transform;
             map[st] = t;
@@ -357,8 +282,6 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject;
-            var c = target as Component;
-            if (ReferenceEquals(go, null) && !ReferenceEquals(c, null)) go = c.m_GameObject;
             if (!Alive(go)) return;
             GameObject root = go.transform.root.m_GameObject;
             if (ReferenceEquals(root.m_Scene, null)) return;
@@ -370,20 +293,14 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindAll<Object>(type); }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.FindAll<T>(typeof(T)); }
     }
 
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(Text(message)); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + Text(message)); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Console.WriteLine("Error: " + Text(message)); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Console.WriteLine("Error: " + exception.GetType().Name + ": " + exception.Message); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
 
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
     }
@@ -408,8 +325,6 @@ namespace UnityEngine
             return ms;
         }
 
-        public static bool Has(Object target, Msg msg) { return For(target.GetType())[(int)msg] != null; }
-
         // An exception is logged and the caller goes on, as the engine does.
         public static void Send(Object target, Msg msg)
         {
@@ -429,8 +344,6 @@ namespace UnityEngine
         int m_Holes, m_FirstHole = int.MaxValue;
 
         public Slots(Func<T, int> get, Action<T, int> set) { m_Get = get; m_Set = set; }
-
-        public int Count { get { return m_Items.Count - m_Holes; } }
 
         public void Add(T item) { m_Set(item, m_Items.Count); m_Items.Add(item); }
 

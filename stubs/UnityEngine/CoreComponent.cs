@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's Component, Behaviour, MonoBehaviour and ScriptableObject, with the script messages.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -14,24 +13,11 @@ namespace UnityEngine
         public override string name
         {
             get { return ReferenceEquals(m_GameObject, null) ? base.name : m_GameObject.name; }
-            set { if (ReferenceEquals(m_GameObject, null)) base.name = value; else m_GameObject.name = value; }
-        }
-
-        public string tag
-        {
-            get { return ReferenceEquals(m_GameObject, null) ? "Untagged" : m_GameObject.tag; }
-            set { if (!ReferenceEquals(m_GameObject, null)) m_GameObject.tag = value; }
         }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-        public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type, bool includeInactive) { return m_GameObject.GetComponentInChildren(type, includeInactive); }
-        public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
 
         // Brings the component's running state in line with its GameObject: Awake once it is
         // first live, then OnEnable/OnDisable (and the Behaviour hooks) on every change.
@@ -64,7 +50,6 @@ namespace UnityEngine
             else
             {
                 if (!ReferenceEquals(mb, null)) Messages.Send(mb, Msg.OnDisable);
-                b.OnEngineDisable();
             }
         }
     }
@@ -89,7 +74,6 @@ namespace UnityEngine
         public bool isActiveAndEnabled { get { return m_Running; } }
 
         protected internal virtual void OnEngineEnable() { }
-        protected internal virtual void OnEngineDisable() { }
     }
 
     public class MonoBehaviour : Behaviour
@@ -98,8 +82,6 @@ namespace UnityEngine
 
         int m_RunSlot = -1;
         internal bool m_Awoken, m_Started;
-
-        public static void print(object message) { Debug.Log(message); }
 
         // The scripts running now, in the order they started running.
         internal static MonoBehaviour[] RunningNow() { return s_Running.ToArray(); }

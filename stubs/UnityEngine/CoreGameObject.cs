@@ -15,23 +15,15 @@ namespace UnityEngine
         internal SceneData m_Scene;
         readonly Transform m_Transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, false)
         {
             SceneManager.AddRoot(this, SceneManager.ActiveData);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var t in components) AddComponent(t);
         }
 
         // Not yet in any scene; used for prefabs and clones.
         internal GameObject(string name, bool unused)
         {
             this.name = name;
-            tag = "Untagged";
             m_Transform = new Transform();
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
@@ -43,11 +35,7 @@ namespace UnityEngine
             return new GameObject(name, false) { m_IsPrefabRoot = true };
         }
 
-        public bool isPrefabAsset { get { return transform.root.m_GameObject.m_IsPrefabRoot; } }
-
         public Transform transform { get { return m_Transform; } }
-        public string tag { get; set; }
-        public int layer { get; set; }
         public bool activeSelf { get { return m_ActiveSelf; } }
 
         public bool activeInHierarchy
@@ -73,15 +61,6 @@ namespace UnityEngine
                     if (!last.m_ActiveSelf || last.m_Destroying) return false;
                 }
                 return !last.m_IsPrefabRoot;
-            }
-        }
-
-        public Scene scene
-        {
-            get
-            {
-                SceneData d = transform.root.m_GameObject.m_Scene;
-                return d == null ? new Scene() : new Scene(d.handle);
             }
         }
 
@@ -128,13 +107,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            var list = new List<T>();
-            foreach (var c in m_Components) if (c is T) list.Add((T)(object)c);
-            return list.ToArray();
-        }
-
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -142,8 +114,6 @@ namespace UnityEngine
             Component c = GetComponentInChildren(typeof(T), includeInactive);
             return ReferenceEquals(c, null) ? default(T) : (T)(object)c;
         }
-
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
         // Depth first, this object first; inactive objects only when asked for.
         public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -173,19 +143,6 @@ namespace UnityEngine
             foreach (var c in go.m_Components) if (c is T) into.Add((T)(object)c);
             foreach (var child in go.m_Transform.m_Children.Items)
                 if (includeInactive || child.m_GameObject.m_ActiveSelf) Gather(child.m_GameObject, includeInactive, into);
-        }
-
-        // This object, then its parents; active ones only, as in the engine.
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = m_Transform; !ReferenceEquals(t, null); t = t.m_Parent)
-            {
-                GameObject g = t.m_GameObject;
-                if (!g.activeInHierarchy) continue;
-                T c = g.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
         }
     }
 }

@@ -62,46 +62,5 @@ namespace UnityEngine
                 }
             }
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    var v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.sqrMagnitude <= 1f) return v;
-                }
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                while (true)
-                {
-                    Vector3 v = insideUnitSphere;
-                    if (v.sqrMagnitude > 1e-6f) return v.normalized;
-                }
-            }
-        }
-
-        public static Quaternion rotation
-        {
-            get
-            {
-                while (true)
-                {
-                    var q = new Quaternion(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                    float n = Quaternion.Dot(q, q);
-                    if (n > 1e-6f && n <= 1f)
-                    {
-                        float m = (float)Math.Sqrt(n);
-                        return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
-                    }
-                }
-            }
-        }
     }
 }

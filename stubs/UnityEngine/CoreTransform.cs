@@ -1,13 +1,9 @@
 // Stand-in for UnityEngine.Transform: local TRS, parenting, world/local conversions, rotation helpers.
-using System;
-using System.Collections;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum Space { World = 0, Self = 1 }
-
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Vector3 m_LocalPosition;
         internal Quaternion m_LocalRotation = Quaternion.identity;
@@ -20,9 +16,7 @@ namespace UnityEngine
         internal Transform() { }
 
         public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
-        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
         public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
-        public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
@@ -35,8 +29,6 @@ namespace UnityEngine
             get { return ReferenceEquals(m_Parent, null) ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
             set { m_LocalRotation = ReferenceEquals(m_Parent, null) ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
         }
-
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
         public Vector3 lossyScale
         {
@@ -60,10 +52,8 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
         public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
-        public void SetParent(Transform p) { SetParent(p, true); }
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -116,57 +106,10 @@ namespace UnityEngine
             }
         }
 
-        public int childCount { get { return m_Children.Count; } }
-
-        public Transform GetChild(int index)
-        {
-            var items = m_Children.Items;
-            if (index < 0 || index >= items.Count) throw new ArgumentOutOfRangeException("index", "Transform child out of bounds");
-            return items[index];
-        }
-
-        // A name or a path of names separated by '/'.
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (string part in n.Split('/'))
-            {
-                Transform next = null;
-                foreach (var c in t.m_Children.Items) if (c.m_GameObject.name == part) { next = c; break; }
-                if (ReferenceEquals(next, null)) return null;
-                t = next;
-            }
-            return t;
-        }
-
-        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        public void Rotate(Vector3 axis, float angle)
         {
             Quaternion q = Quaternion.AngleAxis(angle, axis);
-            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
-            else rotation = q * rotation;
+            m_LocalRotation = m_LocalRotation * q;
         }
-
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
-            else rotation = q * rotation;
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
-
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        }
-
-        // Over a copy, so children may be destroyed or moved while walking.
-        public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
     }
 }

@@ -29,23 +29,17 @@ namespace UnityEngine
         }
 
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
-        public static int depth { get; set; }
 
         // Called by the frame loop around the OnGUI pass.
         internal static void EngineBeginFrame(KeyCode pressed)
         {
             matrix = Matrix4x4.identity;
-            color = backgroundColor = Color.white;
             enabled = true;
-            depth = 0;
             s_Origin = new Vector2(0f, 0f);
             s_Origins.Clear();
             GuiRecorder.Begin();
             var e = new Event { type = pressed == KeyCode.None ? EventType.Repaint : EventType.KeyDown, keyCode = pressed };
-            if ((int)pressed >= 32 && (int)pressed < 127) e.character = (char)(int)pressed;
             Event.current = e;
         }
 
@@ -87,11 +81,6 @@ namespace UnityEngine
             GuiRecorder.Add(kind, text, hasRect, hasRect ? ToScreen(r) : r);
         }
 
-        internal static bool DoToggle(bool value, string text, bool hasRect, Rect r)
-        {
-            return DoButton("toggle", text, hasRect, r) ? !value : value;
-        }
-
         internal static float DoSlider(float value, float left, float right, bool hasRect, Rect r)
         {
             GuiControl c = GuiRecorder.Add("slider", null, hasRect, hasRect ? ToScreen(r) : r);
@@ -107,16 +96,12 @@ namespace UnityEngine
         {
             GuiControl c = GuiRecorder.Add("textfield", null, hasRect, hasRect ? ToScreen(r) : r);
             string s = GuiRecorder.Input(c);
-            if (s != null) text = maxLength >= 0 && s.Length > maxLength ? s.Substring(0, maxLength) : s;
+            if (s != null) text = s.Length > maxLength ? s.Substring(0, maxLength) : s;
             c.Text = text ?? "";
             return text;
         }
 
         // The window is recorded, then its function runs at once with positions inside it.
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return Window(id, clientRect, func, new GUIContent(text), skin.window); }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { return Window(id, clientRect, func, new GUIContent(text), style); }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { return Window(id, clientRect, func, content, skin.window); }
-
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style)
         {
             DoLabel("window", Text(content), true, clientRect);
@@ -126,80 +111,44 @@ namespace UnityEngine
             return clientRect;
         }
 
-        public static void DragWindow() { }
         public static void DragWindow(Rect position) { }
 
-        public static bool Button(Rect position, string text) { return DoButton("button", text, true, position); }
         public static bool Button(Rect position, string text, GUIStyle style) { return DoButton("button", text, true, position); }
-        public static bool Button(Rect position, GUIContent content) { return DoButton("button", Text(content), true, position); }
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) { return DoButton("button", Text(content), true, position); }
 
-        public static void Label(Rect position, string text) { DoLabel("label", text, true, position); }
         public static void Label(Rect position, string text, GUIStyle style) { DoLabel("label", text, true, position); }
-        public static void Label(Rect position, GUIContent content) { DoLabel("label", Text(content), true, position); }
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { DoLabel("label", Text(content), true, position); }
-
-        public static void Box(Rect position, string text) { DoLabel("box", text, true, position); }
-        public static void Box(Rect position, string text, GUIStyle style) { DoLabel("box", text, true, position); }
-        public static void Box(Rect position, GUIContent content, GUIStyle style) { DoLabel("box", Text(content), true, position); }
 
         // Pictures are not recorded.
         public static void DrawTexture(Rect position, Texture image) { }
-
-        public static string TextField(Rect position, string text) { return DoTextField(text, -1, true, position); }
-        public static string TextField(Rect position, string text, int maxLength) { return DoTextField(text, maxLength, true, position); }
-
-        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return DoSlider(value, leftValue, rightValue, true, position); }
-
-        public static bool Toggle(Rect position, bool value, string text) { return DoToggle(value, text, true, position); }
-
-        // Keyboard focus is not modelled.
-        public static void SetNextControlName(string name) { }
-        public static void FocusControl(string name) { }
     }
 
     public static class GUILayout
     {
         static readonly Rect s_NoRect = new Rect(0f, 0f, 0f, 0f);
 
-        public static void Label(string text, params GUILayoutOption[] options) { GUI.DoLabel("label", text, false, s_NoRect); }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.DoLabel("label", text, false, s_NoRect); }
-        public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { GUI.DoLabel("label", content == null ? "" : content.text, false, s_NoRect); }
 
-        public static bool Button(string text, params GUILayoutOption[] options) { return GUI.DoButton("button", text, false, s_NoRect); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoButton("button", text, false, s_NoRect); }
-        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoButton("button", content == null ? "" : content.text, false, s_NoRect); }
 
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return GUI.DoSlider(value, leftValue, rightValue, false, s_NoRect); }
 
-        public static string TextField(string text, params GUILayoutOption[] options) { return GUI.DoTextField(text, -1, false, s_NoRect); }
         public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return GUI.DoTextField(text, maxLength, false, s_NoRect); }
-        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.DoTextField(text, -1, false, s_NoRect); }
-
-        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.DoToggle(value, text, false, s_NoRect); }
 
         // Layout itself is not computed: groups and spacing only keep the calls valid.
         public static void Space(float pixels) { }
         public static void FlexibleSpace() { }
-        public static void BeginVertical(params GUILayoutOption[] options) { }
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndVertical() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
 
         public static void BeginArea(Rect screenRect) { GUI.PushOrigin(screenRect.position); }
         public static void EndArea() { GUI.PopOrigin(); }
 
         // The scroll position is handed back unchanged: nothing is scrolled.
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) { return scrollPosition; }
         public static void EndScrollView() { }
 
-        public static GUILayoutOption Width(float width) { return new GUILayoutOption(GUILayoutOption.Type.Width, width); }
-        public static GUILayoutOption Height(float height) { return new GUILayoutOption(GUILayoutOption.Type.Height, height); }
-        public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(GUILayoutOption.Type.MinWidth, minWidth); }
-        public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption(GUILayoutOption.Type.MaxWidth, maxWidth); }
-        public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(GUILayoutOption.Type.ExpandWidth, expand); }
+        public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+        public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
     }
 }

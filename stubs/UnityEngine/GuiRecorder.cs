@@ -6,7 +6,7 @@ namespace UnityEngine
     public class GuiControl
     {
         public int Index { get; internal set; }
-        // "label", "button", "slider", "textfield", "window", "toggle" or "box".
+        // "label", "button", "slider", "textfield" or "window".
         public string Kind { get; internal set; }
         // The text, the slider's value ("0.###") or the text field's text.
         public string Text { get; internal set; }

@@ -1,42 +1,28 @@
 // Stand-in for the engine's player loop (EngineLoop, stand-in only) and UnityEngine.Time, on a simulated 60 fps clock.
-using System;
-
 namespace UnityEngine
 {
     public static class Time
     {
         const double Frame = 1.0 / 60.0;
-        static double s_Time, s_Unscaled, s_Level;
-        static int s_Frames;
+        static double s_Time, s_Unscaled;
 
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get { return (float)s_Time; } }
-        public static float deltaTime { get { return (float)(Frame * timeScale); } }
-        public static float unscaledTime { get { return (float)s_Unscaled; } }
         public static float unscaledDeltaTime { get { return (float)Frame; } }
         // Simulated as well, so runs repeat.
         public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
-        public static float timeSinceLevelLoad { get { return (float)s_Level; } }
-        public static int frameCount { get { return s_Frames; } }
 
         internal static void Advance()
         {
-            s_Frames++;
             s_Time += Frame * timeScale;
-            s_Level += Frame * timeScale;
             s_Unscaled += Frame;
         }
-
-        internal static void LevelLoaded() { s_Level = 0; }
     }
 
     // Stand-in only: the host drives frames with Step and keys with PressKey.
     public static class EngineLoop
     {
         static KeyCode s_Pending = KeyCode.None;
-
-        public static int FrameCount { get { return Time.frameCount; } }
 
         // The key is down during the next Step only, and that Step's GUI pass gets its KeyDown event.
         public static void PressKey(KeyCode k) { s_Pending = k; }

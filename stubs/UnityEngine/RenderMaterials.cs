@@ -26,11 +26,9 @@ namespace UnityEngine
     {
         Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
         Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-        Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 
         public Material(Shader shader)
         {
-            this.shader = shader;
             mainTextureScale = new Vector2(1f, 1f);
             m_Colors["_Color"] = Color.white;
         }
@@ -43,15 +41,12 @@ namespace UnityEngine
 
         void Take(Material source)
         {
-            shader = source.shader;
             mainTextureScale = source.mainTextureScale;
             mainTextureOffset = source.mainTextureOffset;
             m_Textures = new Dictionary<string, Texture>(source.m_Textures);
             m_Colors = new Dictionary<string, Color>(source.m_Colors);
-            m_Floats = new Dictionary<string, float>(source.m_Floats);
         }
 
-        public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureScale { get; set; }
@@ -61,9 +56,5 @@ namespace UnityEngine
         public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(name, out t) ? t : null; }
         public void SetColor(string name, Color value) { m_Colors[name] = value; }
         public Color GetColor(string name) { Color c; return m_Colors.TryGetValue(name, out c) ? c : Color.clear; }
-        public void SetFloat(string name, float value) { m_Floats[name] = value; }
-        public float GetFloat(string name) { float f; return m_Floats.TryGetValue(name, out f) ? f : 0f; }
-
-        protected internal override void OnEngineClone(Object source) { Take(this); }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         Material[] m_Instances = new Material[0];
 
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public bool isPartOfStaticBatch { get; internal set; }
 
         public Material sharedMaterial
@@ -43,21 +42,6 @@ namespace UnityEngine
             m_Instances[0] = own ? m : null;
         }
 
-        public Material[] materials
-        {
-            get
-            {
-                var all = new Material[m_Materials.Length];
-                for (int i = 0; i < all.Length; i++) all[i] = Instance(i);
-                return all;
-            }
-            set
-            {
-                sharedMaterials = value;
-                m_Instances = (Material[])m_Materials.Clone();
-            }
-        }
-
         Material Instance(int i)
         {
             Material m = m_Materials[i];
@@ -81,7 +65,7 @@ namespace UnityEngine
         // A clone shares the materials but owns none of them until it asks.
         protected internal override void OnEngineClone(Object source) { m_Instances = new Material[m_Materials.Length]; }
 
-        internal virtual Mesh BoundsMesh()
+        internal Mesh BoundsMesh()
         {
             MeshFilter mf = GetComponent<MeshFilter>();
             return mf != null ? mf.sharedMesh : null;
@@ -94,9 +78,6 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; set; }
-
-        internal override Mesh BoundsMesh() { return sharedMesh; }
     }
 
     public static class StaticBatchingUtility

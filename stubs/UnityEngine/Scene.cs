@@ -4,20 +4,17 @@ using UnityEngine.Events;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     internal sealed class SceneData
     {
         public int handle;
         public string name;
-        public int buildIndex;
         public readonly Slots<Transform> roots = new Slots<Transform>(t => t.m_Slot, (t, i) => t.m_Slot = i);
     }
 
@@ -31,10 +28,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { var d = Data; return d == null ? null : d.name; } }
         public bool isLoaded { get { return Data != null; } }
-        public int buildIndex { get { var d = Data; return d == null ? -1 : d.buildIndex; } }
-        public int rootCount { get { var d = Data; return d == null ? 0 : d.roots.Count; } }
-        public int handle { get { return m_Handle; } }
-        public bool IsValid() { return Data != null; }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -45,18 +38,13 @@ namespace UnityEngine.SceneManagement
             for (int i = 0; i < gos.Length; i++) gos[i] = roots[i].gameObject;
             return gos;
         }
-
-        public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
-        public override bool Equals(object o) { return o is Scene && ((Scene)o).m_Handle == m_Handle; }
-        public override int GetHashCode() { return m_Handle; }
     }
 
     public static class SceneManager
     {
         // The stand-in's world is built once and kept: one active scene, plus the
         // DontDestroyOnLoad scene once something is sent there.
-        static readonly List<SceneData> s_Scenes = new List<SceneData> { new SceneData { handle = 1, name = "Main", buildIndex = 0 } };
+        static readonly List<SceneData> s_Scenes = new List<SceneData> { new SceneData { handle = 1, name = "Main" } };
         static SceneData s_DontDestroy;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
@@ -72,7 +60,7 @@ namespace UnityEngine.SceneManagement
             {
                 if (s_DontDestroy == null)
                 {
-                    s_DontDestroy = new SceneData { handle = 2, name = "DontDestroyOnLoad", buildIndex = -1 };
+                    s_DontDestroy = new SceneData { handle = 2, name = "DontDestroyOnLoad" };
                     s_Scenes.Add(s_DontDestroy);
                 }
                 return s_DontDestroy;
@@ -112,7 +100,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName)
         {
             ActiveData.name = sceneName;
-            Time.LevelLoaded();
             var handler = sceneLoaded;
             if (handler != null) handler(GetActiveScene(), LoadSceneMode.Single);
         }
