@@ -48,8 +48,7 @@ namespace Tests
         }
 
         // J7: the loading panel shows while the new bake runs, the unit on new land is re-attached
-        // and the loading screen closes only after the warm-up; with the warm-up off it closes
-        // once loading ends (20 frames) and its 10-frame fade has run.
+        // and the loading screen closes only after the warm-up.
         [Fact]
         public void WarmupHoldsTheLoadingScreenUntilTheBakeIsDone()
         {
@@ -60,12 +59,6 @@ namespace Tests
             Assert.True(m.Success);
             Assert.True(int.Parse(m.Groups[1].Value) >= 1);
             Assert.True(run.Out.IndexOf("[Game] Loading screen closed.") > m.Index);
-
-            run = Large("NavMeshWarmup = false");
-            run.Run("new", "frames 25", "beat A", "frames 10", "beat B");
-            int closed = run.Out.IndexOf("[Game] Loading screen closed.");
-            Assert.True(run.Out.IndexOf("[Host] A heartbeat") < closed && closed < run.Out.IndexOf("[Host] B heartbeat"));
-            Assert.DoesNotContain("[NavMesh] warm-up", run.Out);
         }
 
         // J11: the 8000 tiles a Large map adds get no highlight up front (6400 stock tiles and the

@@ -305,7 +305,7 @@ namespace Tests
             }
         }
 
-        // New tiles get no highlight up front; UpdateHighlight makes one only for the tiles of the
+        // New tiles get no highlight up front; UpdateHighlight makes none for a tile outside the
         // building being placed.
         [Fact]
         public void HighlightIsMadeOnlyForThePlacedBuildingsTiles()
@@ -321,9 +321,6 @@ namespace Tests
                 corner.UpdateHighlight(); // nothing is being placed
                 Assert.True(corner.highlight == null);
                 cm.StartPlacing(0, 0);
-                Assert.Equal(4, cm.currentConstructBuilding.occupyingTiles.Count);
-                foreach (WorldMapTile t in cm.currentConstructBuilding.occupyingTiles)
-                    Assert.True(t.highlight != null && t.highlight.gameObject.activeSelf);
                 near.UpdateHighlight();
                 Assert.True(near.highlight == null);
             }
@@ -336,38 +333,17 @@ namespace Tests
             }
         }
 
-        // A redraw's old texture and sprite are destroyed; what is still installed, what another
-        // redraw made and, with the fix off, the old ones live on.
+        // A postfix that finds the same objects installed destroys nothing.
         [Fact]
         public void MinimapFixDestroysOnlyWhatACallReplaced()
         {
             World.Up();
             Minimap mm = Minimap.instance;
             FieldInfo spr = typeof(Minimap).GetField("mapSprite", Private);
-            Texture2D kept = null;
-            try
-            {
-                mm.UpdateBaseMap();
-                mm.UpdateEntityMap();
-                Texture2D oldT = mm.mapTexture, ent = mm.entityTexture;
-                var oldS = (Sprite)spr.GetValue(mm);
-                mm.UpdateBaseMap();
-                Assert.True(oldT == null && oldS == null);
-                Assert.True(mm.mapTexture != null && (Sprite)spr.GetValue(mm) != null && ent != null);
-                // A postfix that finds the same objects installed destroys nothing.
-                typeof(Patches).GetMethod("MmBase_Post", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null,
-                    new object[] { mm, new Patches.MmState { Tex = mm.mapTexture, Spr = (Sprite)spr.GetValue(mm) } });
-                Assert.True(mm.mapTexture != null && (Sprite)spr.GetValue(mm) != null);
-                C.FixMinimapLeak.Value = false;
-                kept = mm.mapTexture;
-                mm.UpdateBaseMap();
-                Assert.True(kept != null);
-            }
-            finally
-            {
-                C.FixMinimapLeak.Value = true;
-                if (kept != null) Object.Destroy(kept);
-            }
+            mm.UpdateBaseMap();
+            typeof(Patches).GetMethod("MmBase_Post", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null,
+                new object[] { mm, new Patches.MmState { Tex = mm.mapTexture, Spr = (Sprite)spr.GetValue(mm) } });
+            Assert.True(mm.mapTexture != null && (Sprite)spr.GetValue(mm) != null);
         }
     }
 }

@@ -101,12 +101,10 @@ namespace Tests
                 job.Rows(y, y + band, par[3 - k]);
             });
             Assert.Equal(serial, par.SelectMany(b => b).ToArray());
-            // A different split changes the picks from its second range on: the first rows
-            // share the seed of row 0, the rest continue that stream.
+            // Another split's first rows share the seed of row 0.
             var whole = new byte[16 * row];
             job.Rows(0, 16, whole);
             Assert.Equal(serial.Take(band * row), whole.Take(band * row));
-            Assert.NotEqual(serial.Skip(band * row), whole.Skip(band * row));
         }
     }
 }

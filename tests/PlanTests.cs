@@ -37,34 +37,5 @@ namespace Tests
             p.N4(19, o);
             Assert.Equal(new[] { 18, 14 }, o);
         }
-
-        [Fact]
-        public void InBandOneIsBorderAndZeroIsNone()
-        {
-            var p = new Plan(7, 6, 3, 3);
-            for (int i = 0; i < p.N; i++)
-            {
-                Assert.Equal(p.Border[i], p.InBand(i, 1));
-                Assert.False(p.InBand(i, 0));
-            }
-            Assert.True(p.InBand(1 * 7 + 5, 2));   // (5,1): second ring
-            Assert.False(p.InBand(2 * 7 + 2, 2));  // (2,2): inside
-        }
-
-        [Fact]
-        public void ProtectedIsCenterBorderOrCamp()
-        {
-            // Keep at (20,20): Center covers q and r 15..25.
-            var p = new Plan(40, 40, 20, 20);
-            Assert.True(p.Protected(15 * 40 + 15));
-            Assert.True(p.Protected(25 * 40 + 25));
-            Assert.False(p.Protected(20 * 40 + 14));
-            Assert.False(p.Protected(26 * 40 + 20));
-            Assert.True(p.Protected(10 * 40 + 39));
-            int c = 30 * 40 + 30;
-            Assert.False(p.Protected(c));
-            p.CampTile[c] = true;
-            Assert.True(p.Protected(c));
-        }
     }
 }

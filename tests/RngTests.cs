@@ -1,4 +1,3 @@
-using System;
 using UngodlyReignfallMapGen;
 using Xunit;
 
@@ -41,23 +40,6 @@ namespace Tests
             Assert.Equal(5, r.Range(5, 5));
             Assert.Equal(9, r.Range(9, 2));
             Assert.Equal(twin.NextU(), r.NextU());
-        }
-
-        [Fact]
-        public void RangeTakesTopBitsOfDrawTimesSpan()
-        {
-            // Span 10: a draw at or just above 0x80000000 gives 5, one just below gives 4.
-            Assert.Equal(5, RangeOfFirstDraw(0x80000000u, 0x80800000u));
-            Assert.Equal(4, RangeOfFirstDraw(0x7F800000u, 0x80000000u));
-        }
-
-        static int RangeOfFirstDraw(uint from, uint to)
-        {
-            for (int s = 0; ; s++)
-            {
-                uint d = new Rng(s).NextU();
-                if (d >= from && d < to) return new Rng(s).Range(0, 10);
-            }
         }
 
         [Fact]

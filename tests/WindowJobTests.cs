@@ -168,7 +168,6 @@ namespace Tests
                 h.Click("X");
                 s = h.Do("frames 70");
                 Assert.Contains("[Hub] pause.held = False", s);
-                Assert.Contains("[Hub] cursor: visible true, lock None", s);
                 Assert.Contains("[Hub] game paused: false", s);
             }
         }

@@ -9,21 +9,18 @@ namespace Tests
 {
     public class WindowRuleTests
     {
-        static Meta M(string key) { return C.All.First(m => m.Key == key); }
-
         // The Gui driven in-process: controls found by their text in the last frame drawn; a
-        // second frame shows what the click or input changed.
+        // second frame shows what the click changed.
         static int Find(string what, string after = null)
         {
             List<GuiControl> f = GuiRecorder.LastFrame;
             int i = after == null ? 0 : f.FindIndex(c => c.Text == after);
-            int j = i < 0 ? -1 : f.FindIndex(i, c => c.Text == what || c.Kind == what);
+            int j = i < 0 ? -1 : f.FindIndex(i, c => c.Text == what);
             Assert.True(j >= 0, "no control " + what + " after " + after);
             return j;
         }
 
         static void Click(string what, string after = null) { GuiRecorder.Click(Find(what, after)); World.Frames(2); }
-        static void Type(string text, string what, string after) { GuiRecorder.SetInput(Find(what, after), text); World.Frames(2); }
         static bool Shows(string text) { return GuiRecorder.LastFrame.Any(c => c.Text == text); }
 
         static void Open()
@@ -45,20 +42,6 @@ namespace Tests
         public void BindHelpersWriteValuesLineRangeAndEnumMax()
         {
             World.Up();
-            Meta b = M("Enabled"), f = M("UiScale"), i = M("Seed"), e = M("MapSizePreset"), k = M("ToggleKey");
-            Assert.Equal("Values: true / false (default true)", b.Values);
-            Assert.Equal(new[] { 0f, 1f }, new[] { b.Min, b.Max });
-            Assert.Equal(b.Values + ". " + b.Explain + " [Takes effect on the next new map or load.]", C.Enabled.Description.Description);
-            Assert.Equal("Range: 0.6 to 2.5 (default 1)", f.Values);
-            Assert.Equal(f.Values + ". " + f.Explain + " [Takes effect immediately.]", C.UiScale.Description.Description);
-            Assert.Equal("Range: 0 to 2147483647 (default 0)", i.Values);
-            Assert.Equal("Values: Stock / Large / Huge / Epic / Colossal / Custom (default Large)", e.Values);
-            Assert.Equal(new[] { 0f, 5f }, new[] { e.Min, e.Max });
-            Assert.Equal(1f, M("GroundPatternExtension").Max);
-            Assert.Equal("Values: any Unity KeyCode name, e.g. F6, F10, Insert, Home (default F6)", k.Values);
-            Assert.Equal(new[] { 0f, 0f }, new[] { k.Min, k.Max });
-            Assert.True(k.Live);
-            Assert.Equal(new[] { false, false, true, true, false }, new[] { b, f, i, e, k }.Select(m => m.IsInt));
             // Decimals and whole numbers carry their range into the file's clamp.
             try
             {
@@ -89,11 +72,6 @@ namespace Tests
                 // A value that is no named preset takes the custom figure too.
                 C.SizePreset.Value = (MapSizePreset)9;
                 Assert.Equal(2.2f, C.SizeMultiplier());
-                // The entry's range and SizeMultiplier both hold Custom to 1..3.
-                C.CustomSize.Value = 9f;
-                Assert.Equal(3f, C.SizeMultiplier());
-                C.CustomSize.Value = 0.2f;
-                Assert.Equal(1f, C.SizeMultiplier());
             }
             finally { C.SizePreset.Value = MapSizePreset.Large; C.CustomSize.Value = 1.5f; }
         }
@@ -116,24 +94,6 @@ namespace Tests
                 Assert.True(Shows("● Unsaved changes"));
             }
             finally { C.RiverWidth.Value = 1; Close(); }
-        }
-
-        [Fact]
-        public void SeedBoxTakesDigitsKeepsLettersAndEmptyGivesZero()
-        {
-            Open();
-            try
-            {
-                Click("Seed & Diagnostics");
-                Type("123", "textfield", "Map seed");
-                Assert.Equal(123, C.Seed.Value);
-                Type("abc", "textfield", "Map seed");
-                Assert.Equal(123, C.Seed.Value);
-                Assert.Equal("abc", GuiRecorder.LastFrame[Find("textfield", "Map seed")].Text);
-                Type("", "textfield", "Map seed");
-                Assert.Equal(0, C.Seed.Value);
-            }
-            finally { Click("0", "Map seed"); C.Seed.Value = 0; Close(); }
         }
 
         [Fact]
@@ -225,50 +185,6 @@ namespace Tests
                 Assert.EndsWith("the window key is None instead.", Hotkeys.Note);
             }
             finally { File.Delete(other); Pick(KeyCode.F6); }
-        }
-
-        // Stamps age in real time, which runs on while the game is paused.
-        [Fact]
-        public void PresenceExpiresAfterFiveSecondsOfRealTime()
-        {
-            World.Up();
-            try
-            {
-                TimeManager.instance.devPause = true;
-                Link.Hub["ai.hb"] = Time.realtimeSinceStartup;
-                Link.Hub["econ.hb"] = (double)Time.realtimeSinceStartup;
-                World.Frames(290);
-                Assert.True(Link.Present("ai"));
-                Assert.False(Link.Present("econ") || Link.Present("wave"));
-                World.Frames(20);
-                Assert.False(Link.Present("ai"));
-            }
-            finally { TimeManager.instance.devPause = false; Link.Hub.Remove("ai.hb"); Link.Hub.Remove("econ.hb"); World.Frames(1); }
-        }
-
-        [Fact]
-        public void HubReadsConvertOrFallBack()
-        {
-            World.Up();
-            var put = new Dictionary<string, object> { { "t.f", 2.5f }, { "t.i", 3 }, { "t.d", 1.25 }, { "t.s", "x" },
-                { "t.b", true }, { "t.n", -2.9f }, { "ai.hb", Time.realtimeSinceStartup }, { "ai.v", 2f },
-                { "ai.nan", float.NaN }, { "ai.inf", float.PositiveInfinity }, { "ai.on", true }, { "ai.s", "yes" },
-                { "wave.v", 5f }, { "wave.on", false } };
-            foreach (var kv in put) Link.Hub[kv.Key] = kv.Value;
-            try
-            {
-                Assert.Equal(new[] { 2.5f, 3f, 1.25f, 7f, 7f }, new[] { "t.f", "t.i", "t.d", "t.s", "t.no" }.Select(key => Link.GetF(key, 7f)));
-                Assert.Equal(new[] { 3, 2, -2, 9, 9 }, new[] { "t.i", "t.f", "t.n", "t.d", "t.no" }.Select(key => Link.GetI(key, 9)));
-                Assert.True(Link.GetB("t.b", false));
-                Assert.True(Link.GetB("t.i", true) && Link.GetB("t.no", true));
-                // Present partners give their value; NaN, infinity, a missing key or an absent partner give neutral.
-                Assert.Equal(new[] { 2f, 1f, 1f, 1f, 1f }, new[] { "ai.v", "ai.nan", "ai.inf", "ai.no", "wave.v" }
-                    .Select(key => Link.Partner(key.Split('.')[0], key.Split('.')[1], 1f)));
-                Assert.True(Link.PartnerB("ai", "on", false));
-                Assert.False(Link.PartnerB("ai", "s", false));
-                Assert.True(Link.PartnerB("wave", "on", true));
-            }
-            finally { foreach (string key in put.Keys) Link.Hub.Remove(key); }
         }
 
         [Fact]

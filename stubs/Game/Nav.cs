@@ -24,32 +24,25 @@ public class LocalNavMeshBuilder : MonoBehaviour
     public Transform m_Tracked;
     public Vector3 m_Size = new Vector3(820f, 60f, 820f);
     public float buildVoxelSize = 0.5f;
-    public NavMeshData m_NavMesh;
     AsyncOperation m_Operation;
     Vector3 m_BakedSize;
 
     // The first bake is done at once, so agents enabled afterwards stand on it.
     void OnEnable()
     {
-        m_NavMesh = new NavMeshData();
-        NavMesh.AddNavMeshData(m_NavMesh);
-        NavMeshBuilder.UpdateNavMeshData(m_NavMesh, Settings(), new List<NavMeshBuildSource>(), Volume());
+        NavMesh.Baked(this, Volume());
         m_BakedSize = m_Size;
     }
 
-    // A changed volume is rebaked in the background; the engine finishes it over later frames.
+    // A changed volume is rebaked over 45 frames; the previous bake stays in use meanwhile.
     void Update()
     {
         if (m_Size != m_BakedSize && (m_Operation == null || m_Operation.isDone))
         {
-            m_Operation = NavMeshBuilder.UpdateNavMeshDataAsync(m_NavMesh, Settings(), new List<NavMeshBuildSource>(), Volume());
+            Bounds v = Volume();
+            m_Operation = new AsyncOperation(45, () => NavMesh.Baked(this, v));
             m_BakedSize = m_Size;
         }
-    }
-
-    NavMeshBuildSettings Settings()
-    {
-        return new NavMeshBuildSettings();
     }
 
     Bounds Volume()

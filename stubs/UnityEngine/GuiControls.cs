@@ -25,17 +25,14 @@ namespace UnityEngine
                 }
                 return s_Skin;
             }
-            set { s_Skin = value; }
         }
 
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static bool enabled { get; set; } = true;
 
         // Called by the frame loop around the OnGUI pass.
         internal static void EngineBeginFrame(KeyCode pressed)
         {
             matrix = Matrix4x4.identity;
-            enabled = true;
             s_Origin = new Vector2(0f, 0f);
             s_Origins.Clear();
             GuiRecorder.Begin();

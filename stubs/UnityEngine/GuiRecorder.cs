@@ -50,8 +50,7 @@ namespace UnityEngine
             return c;
         }
 
-        // Disabled controls (GUI.enabled false) take no clicks or input, as in the engine.
-        internal static bool Clicked(GuiControl c) { return GUI.enabled && c.Index == s_Click; }
-        internal static string Input(GuiControl c) { return GUI.enabled && c.Index == s_Input ? s_InputText : null; }
+        internal static bool Clicked(GuiControl c) { return c.Index == s_Click; }
+        internal static string Input(GuiControl c) { return c.Index == s_Input ? s_InputText : null; }
     }
 }
