@@ -250,7 +250,7 @@ namespace Tests
 
         // With no new bake the warm-up ends at its limit (5 s at the least) and leaves alone a
         // pause it did not take; a request made while the warm-up is off is dropped; loading
-        // that outlasts the limit is held at most 10 s more, and the hold outlives it.
+        // that outlasts the limit is held at most 10 s more, then let go; unloading lets go too.
         [Fact]
         public void WarmupEndsAtItsLimitAndKeepsAForeignPause()
         {
@@ -291,7 +291,15 @@ namespace Tests
                 Assert.True(Co.WarmupActive);
                 World.Frames(20);
                 Assert.False(Co.WarmupActive);
+                Assert.False(ls.pauseFade);
+
+                Env.NavChanged = true;
+                Co.AfterMapReady("unload");
+                World.Frames(60);
                 Assert.True(ls.pauseFade);
+                Co.End();
+                Co.Begin();
+                Assert.False(ls.pauseFade || Co.WarmupActive);
             }
             finally
             {

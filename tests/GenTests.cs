@@ -98,6 +98,23 @@ namespace Tests
             return sizes;
         }
 
+        // One classic lake of 10 to 14 steps, nothing else: its walk leaves the 5 x 5 square
+        // around its start on some seed.
+        [Fact]
+        public void ClassicLakesWanderFromTheirStart()
+        {
+            int widest = 0;
+            for (int seed = 1; seed <= 8; seed++)
+            {
+                var p = new Plan(64, 64, 32, 32);
+                var g = new GenParams { Style = TerrainStyle.Classic, Cliff = 0f, Water = 0.2f, Fertile = 0f, Rivers = 0, MinLake = 1 };
+                Gen.BuildTerrain(p, g, new Rng(seed));
+                var w = Enumerable.Range(0, p.N).Where(i => p.K[i] == Plan.Water).ToList();
+                if (w.Count > 0) widest = Math.Max(widest, Math.Max(w.Max(p.Q) - w.Min(p.Q), w.Max(p.R) - w.Min(p.R)) + 1);
+            }
+            Assert.True(widest > 5, "widest " + widest);
+        }
+
         [Fact]
         public void RiversRunEdgeToOppositeEdgeWithFordsOutsideTheBand()
         {

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using UnityEngine;
 using UngodlyReignfallMapGen;
 using Xunit;
 
@@ -62,6 +64,24 @@ namespace Tests
             Assert.Equal(2.5f, j.NoiseAt(1, 2), 5);
             Assert.Equal(5f, j.NoiseAt(3, 1), 5);
             Assert.Equal(8f, j.NoiseAt(4, 4), 5);   // far corner, through the clamp
+        }
+
+        // The ground's noise reads both perlin offsets: another Z offset alone changes the image.
+        [Fact]
+        public void GroundNoiseFollowsBothPerlinOffsets()
+        {
+            World.Up();
+            GroundModel gm = WorldMapGenerator.instance.groundModel;
+            var images = new List<Color32[]>();
+            foreach (float z in new[] { 10f, 500f })
+            {
+                gm.perlinOffsetX = 10f;
+                gm.perlinOffsetZ = z;
+                UnityEngine.Random.InitState(1);
+                Ground.Build(gm);
+                images.Add(gm.groundTexture.ReadGpuPixels());
+            }
+            Assert.False(images[0].SequenceEqual(images[1]));
         }
 
         static GroundJob Painted()

@@ -200,6 +200,10 @@ namespace Tests
                 Link.UpdatePause(false);
                 Assert.True(tm.devPause);
                 Assert.False(Link.GetB("pause.held", false));
+                // Nor is it taken over by a request that came while it was on.
+                Link.UpdatePause(true);
+                Link.ReleasePause();
+                Assert.True(tm.devPause);
                 tm.devPause = false;
                 // Another mod's request pauses and is held; releasing ours keeps it.
                 Link.Hub["pause.want.ai"] = Time.realtimeSinceStartup;

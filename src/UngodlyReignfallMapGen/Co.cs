@@ -19,6 +19,9 @@ namespace UngodlyReignfallMapGen
         public static string WarmupText = string.Empty;
         public static int LastReseated;
         public static float LastWarmupSeconds;
+        // Whether a warm-up holds the loading screen's fade. Kept here so a warm-up that is
+        // killed can still release it, or hand it on to the next warm-up.
+        static bool Held;
 
         public static void Begin()
         {
@@ -29,7 +32,8 @@ namespace UngodlyReignfallMapGen
         {
             Timing.KillCoroutines(Tag);
             Timing.KillCoroutines(WarmTag);
-            // A killed warm-up never reaches its own reset, so the flag is cleared here.
+            // A killed warm-up never reaches its own reset or release, so both are done here.
+            try { Hold(false, ref Held); } catch (System.Exception e) { Log.Ex("Co.End release", e); }
             WarmupActive = false;
         }
 
@@ -127,7 +131,6 @@ namespace UngodlyReignfallMapGen
             AsyncOperation mine = null;
 
             bool done = b == null;
-            bool held = false;
             try { first = Env.BuilderOp(b); }
             catch (System.Exception e) { Log.Ex("Co._Warmup op", e); done = true; }
             // If no new bake ever starts, this runs to the limit and counts as timed out.
@@ -137,7 +140,7 @@ namespace UngodlyReignfallMapGen
                 {
                     // Repeated every frame because the loading screen may only appear after the
                     // warm-up started.
-                    Hold(true, ref held);
+                    Hold(true, ref Held);
                     if (b == null || !b.isActiveAndEnabled) { done = true; }
                     else
                     {
@@ -167,7 +170,7 @@ namespace UngodlyReignfallMapGen
             while (GameManager.instance != null && GameManager.instance.isLoading
                 && Time.realtimeSinceStartup - t0 < limit + 10f)
             {
-                try { Hold(true, ref held); }
+                try { Hold(true, ref Held); }
                 catch (System.Exception e) { Log.Ex("Co._Warmup hold", e); break; }
                 yield return Timing.WaitForOneFrame;
             }
@@ -175,7 +178,7 @@ namespace UngodlyReignfallMapGen
             // Re-attach any unit the rebake left off the mesh.
             try { LastReseated = Reseat(); }
             catch (System.Exception e) { Log.Ex("Co.Reseat", e); }
-            try { Hold(false, ref held); }
+            try { Hold(false, ref Held); }
             catch (System.Exception e) { Log.Ex("Co._Warmup release", e); }
 
             LastWarmupSeconds = Time.realtimeSinceStartup - t0;
@@ -202,12 +205,10 @@ namespace UngodlyReignfallMapGen
             }
             else if (held)
             {
-                // Only release what we hold, and only once loading is over.
-                if (GameManager.instance == null || !GameManager.instance.isLoading)
-                {
-                    ls.pauseFade = false;
-                    held = false;
-                }
+                // Only release what we hold. The caller waits for loading to end first, within its
+                // limit, so a map that never finishes loading still gets its screen back.
+                ls.pauseFade = false;
+                held = false;
             }
             // When not ours, the loading screen is left alone.
         }

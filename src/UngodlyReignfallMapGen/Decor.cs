@@ -236,7 +236,7 @@ namespace UngodlyReignfallMapGen
                 foreach (WorldMapTile tile in man.allTiles)
                 {
                     if (tile == null) continue;
-                    if (tile.fertile && g.grassFertileModels.Count <= 0 || g.grassModels.Count <= 0) continue;
+                    if (tile.fertile ? g.grassFertileModels.Count <= 0 : g.grassModels.Count <= 0) continue;
                     if (!tile.fertile && !tile.hasGrass) continue;
                     // The int maximum is exclusive, giving 30 to 49. At scale 0.25, a count of 40
                     // becomes 10.

@@ -9,7 +9,7 @@ namespace UngodlyReignfallMapGen
         static MapNavNode[] _g;
         static int _w, _h;
         static bool _reg;
-        public static void Invalidate() { _g = null; }
+        public static void Invalidate() { _g = null; _reg = false; }
         public static bool Regular(MapNavSquare m)
         {
             var g = m.grid;

@@ -414,7 +414,7 @@ namespace UngodlyReignfallMapGen
                     lake.AddRange(ln);
                     lake.Add(cur);
                     p.Square(cur, 1, false, step);
-                    if (step.Count > 0) cur = lake[rng.Range(0, step.Count)];
+                    if (step.Count > 0) cur = step[rng.Range(0, step.Count)];
                 }
                 foreach (int i in lake)
                     if (!p.Center[i] && !p.CampTile[i] && !cliff[i] && !p.InBand(i, g.EdgeClear) && !p.Fert[i])

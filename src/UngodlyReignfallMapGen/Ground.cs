@@ -114,7 +114,7 @@ namespace UngodlyReignfallMapGen
             job.NoiseStep = step;
             job.NoiseW = job.Width / step + 2; job.NoiseH = job.Height / step + 2;
             job.Noise = new float[job.NoiseW * job.NoiseH];
-            float offx = gm.perlinOffsetX, offz = gm.perlinOffsetX;
+            float offx = gm.perlinOffsetX, offz = gm.perlinOffsetZ;
             for (int gj = 0; gj < job.NoiseH; gj++)
             {
                 float kx = offx + job.StockI(gj * step) / fullW * nsc;

@@ -134,8 +134,9 @@ namespace UngodlyReignfallMapGen
                 bool heldByUs = GetB("pause.held", false);
                 if (anyWant)
                 {
+                    // Held only when this call pauses the game, so a pause the game made stays its own.
+                    if (!heldByUs && !tm.devPause) Hub["pause.held"] = true;
                     if (!tm.devPause) tm.devPause = true;
-                    if (!heldByUs)    Hub["pause.held"] = true;
                 }
                 else if (heldByUs)
                 {

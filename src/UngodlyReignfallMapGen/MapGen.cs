@@ -238,6 +238,14 @@ namespace UngodlyReignfallMapGen
                 // Returning false lets the stock generator build this map.
                 Log.Ex("MapGen.Run (falling back to the stock generator)", ex);
                 Report.Gen.Insert(0, "[MapGen] FAILED, the stock generator built this map instead: " + ex.Message);
+                // As when the generator is off: the stock generator gets a clear map at stock size.
+                try
+                {
+                    wm.ClearMap();
+                    g.ClearCombinedModels();
+                    GridResizer.Ensure(GridResizer.StockW, GridResizer.StockH, "mod generator failed - stock size");
+                }
+                catch (Exception e) { Log.Ex("MapGen.Run fallback", e); }
                 return false;
             }
             finally

@@ -236,9 +236,9 @@ namespace UngodlyReignfallMapGen
             WorldMapNav nav = __instance.mapNav;
             if (!C.FastTileLookups.Value || nav == null || !FastGrid.Regular(nav)) { return true; }
             var list = new List<WorldMapTile>();
-            // A null tile or a radius of zero or less returns an empty list without running the
-            // stock body.
-            if (tile == null || radius <= 0) { __result = list; return false; }
+            // A null tile or a negative radius returns an empty list without running the stock
+            // body. Radius zero scans the centre cell alone.
+            if (tile == null || radius < 0) { __result = list; return false; }
             int w = nav.mapHorizontalSize, h = nav.mapVerticalSize;
             int x0 = tile.q, y0 = tile.r;
             MapNavNode[] grid = nav.grid;

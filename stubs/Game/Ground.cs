@@ -29,12 +29,14 @@ public class GroundModel : MonoBehaviour
     public bool groundoverlayFlip;
     public float noiseScale = 4f;
     public float perlinOffsetX;
+    public float perlinOffsetZ;
     public Texture2D groundTexture;
 
     public void RandomizeGroundOverlay()
     {
         groundOverlayIndex = Random.Range(0, groundOverlayTextures.Count);
         perlinOffsetX = Random.Range(0f, 1000f);
+        perlinOffsetZ = Random.Range(0f, 1000f);
     }
 
     // The stock painter: one pixel at a time on the main thread.
@@ -53,7 +55,7 @@ public class GroundModel : MonoBehaviour
             {
                 var t = (WorldMapTile)nav.grid[(y / res) * w + x / res];
                 List<GroundColor> list = t.isBorderTile ? tileColorsBorder : t.fertile ? tileColorsFertile : tileColorsBaseGround;
-                float noise = Mathf.PerlinNoise(perlinOffsetX + x / (float)tw * noiseScale, perlinOffsetX + y / (float)th * noiseScale);
+                float noise = Mathf.PerlinNoise(perlinOffsetX + x / (float)tw * noiseScale, perlinOffsetZ + y / (float)th * noiseScale);
                 GroundColor gc = list[t.visualData.variant % list.Count];
                 Color c = Color.Lerp(gc.colorA, gc.colorB, noise);
                 float f = t.fertile ? 1f : t.visualData.darkness;

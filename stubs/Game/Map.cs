@@ -90,7 +90,7 @@ public class WorldMapManager : MonoBehaviour
     public List<WorldMapTile> GetTilesAroundSimple(WorldMapTile tile, int radius, bool includeTile)
     {
         var list = new List<WorldMapTile>();
-        if (tile == null || radius <= 0)
+        if (tile == null || radius < 0)
         {
             return list;
         }
