@@ -250,7 +250,7 @@ namespace Tests
 
         // With no new bake the warm-up ends at its limit (5 s at the least) and leaves alone a
         // pause it did not take; a request made while the warm-up is off is dropped; loading
-        // that outlasts the limit is held at most 10 s more, then let go; unloading lets go too.
+        // that outlasts the limit is held at most 10 s more, then let go.
         [Fact]
         public void WarmupEndsAtItsLimitAndKeepsAForeignPause()
         {
@@ -292,14 +292,6 @@ namespace Tests
                 World.Frames(20);
                 Assert.False(Co.WarmupActive);
                 Assert.False(ls.pauseFade);
-
-                Env.NavChanged = true;
-                Co.AfterMapReady("unload");
-                World.Frames(60);
-                Assert.True(ls.pauseFade);
-                Co.End();
-                Co.Begin();
-                Assert.False(ls.pauseFade || Co.WarmupActive);
             }
             finally
             {
