@@ -1,9 +1,3 @@
-using System.Runtime.Serialization.Formatters.Binary;
-using BepInEx;
-using BepInEx.Configuration;
-using HarmonyLib;
-using UnityEngine;
-
 namespace UngodlyReignfallMapGen
 {
     /// <summary>All tunables the generator reads.</summary>

@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization.Formatters.Binary;
-using BepInEx;
-using BepInEx.Configuration;
-using HarmonyLib;
-using UnityEngine;
 
 namespace UngodlyReignfallMapGen
 {

@@ -1,6 +1,5 @@
 using BepInEx;
 using HarmonyLib;
-using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace UngodlyReignfallMapGen

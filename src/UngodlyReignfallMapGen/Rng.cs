@@ -1,9 +1,4 @@
 using System;
-using System.Runtime.Serialization.Formatters.Binary;
-using BepInEx;
-using BepInEx.Configuration;
-using HarmonyLib;
-using UnityEngine;
 
 namespace UngodlyReignfallMapGen
 {
