@@ -216,7 +216,7 @@ namespace UngodlyReignfallMapGen
         /// <summary>Agents still not standing on the mesh get attached to the one under them.</summary>
         private static int Reseat()
         {
-            int fixed_ = 0;
+            int reattached = 0;
             NavMeshAgent[] agents = Object.FindObjectsOfType<NavMeshAgent>();
             for (int i = 0; i < agents.Length; i++)
             {
@@ -228,9 +228,9 @@ namespace UngodlyReignfallMapGen
                 // agents that then land on it are counted.
                 a.enabled = false;
                 a.enabled = true;
-                if (a.isOnNavMesh) fixed_++;
+                if (a.isOnNavMesh) reattached++;
             }
-            return fixed_;
+            return reattached;
         }
     }
 }

@@ -244,10 +244,10 @@ namespace UngodlyReignfallMapGen
                     if (scale != 1f) n = Mathf.RoundToInt(n * scale);
                     for (int k = 0; k < n; k++)
                     {
-                        var gameObject = tile.fertile ? g.grassFertileModels[Random.Range(0, g.grassFertileModels.Count)] : g.grassModels[Random.Range(0, g.grassModels.Count)];
-                        if (!gameObject) continue;
-                        Vector3 vector = tile.position + Random.insideUnitSphere * 10f;
-                        WorldMapTile tileAtPosition = man.GetTileAtPosition(vector);
+                        var prefab = tile.fertile ? g.grassFertileModels[Random.Range(0, g.grassFertileModels.Count)] : g.grassModels[Random.Range(0, g.grassModels.Count)];
+                        if (!prefab) continue;
+                        Vector3 pos = tile.position + Random.insideUnitSphere * 10f;
+                        WorldMapTile tileAtPosition = man.GetTileAtPosition(pos);
                         // The point may fall on a neighbouring tile, so water and cliffs are
                         // checked on the tile actually under it.
                         if (tileAtPosition == null || tileAtPosition.isWater || tileAtPosition.hasCliff) continue;
@@ -255,11 +255,11 @@ namespace UngodlyReignfallMapGen
                         if (tile.fertile) v = Random.Range(0.4f, 0.8f);
                         int angle = Random.Range(0, 360);
                         // Grass uses only the first active mesh renderer of its prefab.
-                        var gt = Template(gameObject, true);
+                        var gt = Template(prefab, true);
                         if (gt.Parts.Length == 0) continue;
                         // Y is forced to 0. The rotation is the prefab root's rotation followed by
                         // a random spin about Y.
-                        var m = Matrix4x4.TRS(new Vector3(vector.x, 0f, vector.z), gt.RootRot * Quaternion.AngleAxis(angle, Vector3.up), new Vector3(v, v, v));
+                        var m = Matrix4x4.TRS(new Vector3(pos.x, 0f, pos.z), gt.RootRot * Quaternion.AngleAxis(angle, Vector3.up), new Vector3(v, v, v));
                         // Chunking uses the source tile, not the tile under the point. Category 1
                         // is fertile and 0 is plain; 60000 stays under the 65535 vertices a 16-bit
                         // index mesh can address.
@@ -295,16 +295,15 @@ namespace UngodlyReignfallMapGen
                     if (scale != 1f) n = Mathf.RoundToInt(n * scale);
                     for (int k = 0; k < n; k++)
                     {
-                        GameObject gameObject = list[Random.Range(0, list.Count)];
+                        GameObject prefab = list[Random.Range(0, list.Count)];
                         Vector3 positionInTile = tile.GetRandomPositionInTile();
                         int angle = Random.Range(0, 360);
-                        Vector3 vector;
                         // Drawn before the null check, so every iteration uses the same number of
                         // random values whether or not the prefab is missing.
-                        vector = new Vector3(Random.Range(1f, 3f), Random.Range(1f, 1.5f), Random.Range(1f, 3f));
-                        if (!gameObject) continue;
-                        var tpl = Template(gameObject, false);
-                        var m = Matrix4x4.TRS(positionInTile, tpl.RootRot * Quaternion.AngleAxis((float)angle, Vector3.up), vector);
+                        Vector3 size = new Vector3(Random.Range(1f, 3f), Random.Range(1f, 1.5f), Random.Range(1f, 3f));
+                        if (!prefab) continue;
+                        var tpl = Template(prefab, false);
+                        var m = Matrix4x4.TRS(positionInTile, tpl.RootRot * Quaternion.AngleAxis(angle, Vector3.up), size);
                         // Every part of a rock is added, each going to the batch for its own
                         // material. count still rises once per rock.
                         foreach (var part in tpl.Parts)

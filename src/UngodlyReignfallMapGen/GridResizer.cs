@@ -156,8 +156,8 @@ namespace UngodlyReignfallMapGen
                 int q = i % w, r = i / w;
                 // A new tile takes its height data and parent from the nearest stock tile, which
                 // is the edge tile clamped into the stock range.
-                int sq_ = Mathf.Clamp(q - offX, 0, sW - 1), sr_ = Mathf.Clamp(r - offY, 0, sH - 1);
-                var src = _stock[sr_ * sW + sq_];
+                int srcQ = Mathf.Clamp(q - offX, 0, sW - 1), srcR = Mathf.Clamp(r - offY, 0, sH - 1);
+                var src = _stock[srcR * sW + srcQ];
                 // The offsets are negative in the left and lower margins. For example, with offX 6
                 // and q 0, the x position is lp0.x - 6 * NodeSize.
                 float dq = q - (float)offX, dr = r - (float)offY;

@@ -69,8 +69,8 @@ namespace UngodlyReignfallMapGen
 
                 // The tile at the world origin is the kept center. If there is none, the planner
                 // falls back to the middle of the grid.
-                var voro = wm.GetTileAtPosition(Vector3.zero);
-                SetCenterTiles(g, wm, voro);
+                var keep = wm.GetTileAtPosition(Vector3.zero);
+                SetCenterTiles(g, wm, keep);
 
                 foreach (var tile in wm.allTiles)
                 {
@@ -84,8 +84,8 @@ namespace UngodlyReignfallMapGen
 
                 // Read after Ensure, so these are the resized dimensions, not the stock ones.
                 int mw = nav.mapHorizontalSize, mh = nav.mapVerticalSize;
-                int kq = voro != null ? voro.q : mw / 2;
-                int kr = voro != null ? voro.r : mh / 2;
+                int kq = keep != null ? keep.q : mw / 2;
+                int kr = keep != null ? keep.r : mh / 2;
                 var plan = new Plan(mw, mh, kq, kr);
                 var gp = Params(g, mw, mh, kq, kr, seed);
                 var rng = new Rng(seed);
@@ -355,9 +355,9 @@ namespace UngodlyReignfallMapGen
                 {
                     continue;
                 }
-                var voroTile = (WorldMapTile)nav.grid[p.CampAt[c]];
-                var camp = UnityEngine.Object.Instantiate(prefab, voroTile.position, Quaternion.identity);
-                var cp = voroTile.position;
+                var tile = (WorldMapTile)nav.grid[p.CampAt[c]];
+                var camp = UnityEngine.Object.Instantiate(prefab, tile.position, Quaternion.identity);
+                var cp = tile.position;
                 var axes = new List<int>();
                 // The yaw is one of two quarter turns picked by the signs of x and z: 1 or 3 and 0
                 // or 2, times 90 degrees. It uses the seeded Unity random.
