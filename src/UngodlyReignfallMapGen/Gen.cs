@@ -130,9 +130,8 @@ namespace UngodlyReignfallMapGen
                     default: cMul = 1.00f; wMul = 1.25f; fertMul = 1.10f; break; // Wildlands
                 }
 
-                int fs = g.Seed;
                 float freq = 0.034f * g.Detail;
-                float[] ridge = Field(p, fs ^ 739982445, FastNoiseLite.NoiseType.OpenSimplex2,
+                float[] ridge = Field(p, g.Seed ^ 739982445, FastNoiseLite.NoiseType.OpenSimplex2,
                                       FastNoiseLite.FractalType.Ridged, 4, freq, 10f);
 
                 List<int> pool = new List<int>();
@@ -156,7 +155,7 @@ namespace UngodlyReignfallMapGen
                     TopK(pool, ridge, (int)(cliffArea * cMul), cliff, true);
                 }
 
-                float[] moist = Field(p, fs ^ 695872825, FastNoiseLite.NoiseType.OpenSimplex2,
+                float[] moist = Field(p, g.Seed ^ 695872825, FastNoiseLite.NoiseType.OpenSimplex2,
                                       FastNoiseLite.FractalType.FBm, 3, freq * 0.8f, 14f);
                 pool.Clear();
                 for (int i = 0; i < n; ++i)
@@ -165,7 +164,7 @@ namespace UngodlyReignfallMapGen
                 // cell.
                 TopK(pool, moist, (int)(lakeArea * wMul), water, false);
 
-                float[] grove = Field(p, fs ^ 1799596469, FastNoiseLite.NoiseType.OpenSimplex2,
+                float[] grove = Field(p, g.Seed ^ 1799596469, FastNoiseLite.NoiseType.OpenSimplex2,
                                       FastNoiseLite.FractalType.FBm, 3, freq * 1.3f, 0f);
                 List<int> scratch = new List<int>();
                 for (int i = 0; i < n; ++i)
@@ -195,34 +194,34 @@ namespace UngodlyReignfallMapGen
 
             for (int i = 0; i < n; ++i)
             {
-                byte k = 0;
+                byte k = Plan.Open;
                 // Precedence: a river overrides cliff, lake water yields to cliff, protected cells
                 // win over both, then each kind is cleared from its own edge band.
-                if (cliff[i]) k = 1;
-                if (water[i] && !cliff[i]) k = 2;
-                if (river[i]) k = 2;
-                if (p.Protected(i)) k = 0;
-                if (k == 2 && p.InBand(i, g.EdgeClear)) k = 0;  // water stays out of the edge band
-                if (k == 1 && p.InBand(i, cliffEdge)) k = 0;    // cliffs stay off the rim
+                if (cliff[i]) k = Plan.Cliff;
+                if (water[i] && !cliff[i]) k = Plan.Water;
+                if (river[i]) k = Plan.Water;
+                if (p.Protected(i)) k = Plan.Open;
+                if (k == Plan.Water && p.InBand(i, g.EdgeClear)) k = Plan.Open;  // water stays out of the edge band
+                if (k == Plan.Cliff && p.InBand(i, cliffEdge)) k = Plan.Open;    // cliffs stay off the rim
                 p.K[i] = k;
-                if (river[i] && k == 2) p.RiverTiles++;
+                if (river[i] && k == Plan.Water) p.RiverTiles++;
             }
 
-            p.RemovedCliffSpecks = RemoveSmall(p, 1, g.MinCliff);
-            p.RemovedLakeSpecks = RemoveSmall(p, 2, g.MinLake);
+            p.RemovedCliffSpecks = RemoveSmall(p, Plan.Cliff, g.MinCliff);
+            p.RemovedLakeSpecks = RemoveSmall(p, Plan.Water, g.MinLake);
             // Connect can fill pockets or carve paths that leave new small components, and
             // removing a speck can cut off a floor area, so both steps run a second time.
             Connect(p, g);
-            p.RemovedCliffSpecks += RemoveSmall(p, 1, g.MinCliff);
-            p.RemovedLakeSpecks += RemoveSmall(p, 2, g.MinLake);
+            p.RemovedCliffSpecks += RemoveSmall(p, Plan.Cliff, g.MinCliff);
+            p.RemovedLakeSpecks += RemoveSmall(p, Plan.Water, g.MinLake);
             Connect(p, g);
 
             for (int i = 0; i < n; ++i)
             {
                 // Fills and carves can rewrite any cell, so protected cells are reset to floor
                 // last, and fertile flags are dropped from whatever ended up as water.
-                if (p.Protected(i)) p.K[i] = 0;
-                if (p.K[i] == 2) p.Fert[i] = false; // no fertile tiles on water
+                if (p.Protected(i)) p.K[i] = Plan.Open;
+                if (p.K[i] == Plan.Water) p.Fert[i] = false; // no fertile tiles on water
             }
         }
 
@@ -563,7 +562,7 @@ namespace UngodlyReignfallMapGen
                 }
                 if (comp.Count < min)
                 {
-                    foreach (int u in comp) p.K[u] = 0;
+                    foreach (int u in comp) p.K[u] = Plan.Open;
                     removed += comp.Count;
                 }
             }
@@ -785,7 +784,7 @@ namespace UngodlyReignfallMapGen
                     int target = rng.StockLoop(lo, hi == lo ? lo + 1 : hi);
                     // Forest size scales the target, never below 1; e.g. 40 at ForestSize 0.5
                     // gives 20.
-                    if (t == 0) target = Math.Max(1, (int)Math.Round((double)(target * g.ForestSize)));
+                    if (t == 0) target = Math.Max(1, (int)Math.Round(target * g.ForestSize));
                     int cur = start;
                     // Steps, not cells: revisits add nothing, so a vein can end up smaller than
                     // its target, and a walk with no valid neighbour stays put.
@@ -794,7 +793,7 @@ namespace UngodlyReignfallMapGen
                         if (p.Dep[cur] < 0) { p.Dep[cur] = (sbyte)t; p.DepOrder.Add(cur); }
                         p.N4(cur, nb);
                         // The walk may cross its own deposit type but never another type.
-                        nb.RemoveAll(i => !DepValid(p, i) || (p.Dep[i] >= 0 && p.Dep[i] != (sbyte)t));
+                        nb.RemoveAll(i => !DepValid(p, i) || (p.Dep[i] >= 0 && p.Dep[i] != t));
                         if (nb.Count > 0) cur = nb[rng.Range(0, nb.Count)];
                     }
                 }

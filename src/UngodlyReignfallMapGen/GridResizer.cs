@@ -160,7 +160,7 @@ namespace UngodlyReignfallMapGen
                 var src = _stock[srcR * sW + srcQ];
                 // The offsets are negative in the left and lower margins. For example, with offX 6
                 // and q 0, the x position is lp0.x - 6 * NodeSize.
-                float dq = q - (float)offX, dr = r - (float)offY;
+                float dq = q - offX, dr = r - offY;
                 Vector3 lp = new Vector3(lp0.x + NodeSize * dq, src.localPosition.y, lp0.z + NodeSize * dr);
                 var t = ScriptableObject.CreateInstance<WorldMapTile>();
                 t.name = "UngodlyTile_" + q + "_" + r;

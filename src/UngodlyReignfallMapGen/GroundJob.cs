@@ -9,13 +9,13 @@ namespace UngodlyReignfallMapGen
     {
         public int W, H, W0, H0, Dq, Dr, Res, Res0, Width, Height;
         // per-tile (source grid) fields
-        public byte[] TileKind;     // noise_kind 0..3
+        public byte[] TileKind;     // 0 base ground, 1 fertile, 2 border
         public bool[] TileFert;
         public bool[] TileWater;
         public float[] TileDark;
         // colour-family palette
         public float[] ColA, ColB;                 // 4 floats per entry
-        public int[] ListStart, ListLen;           // 4 lists: 0=wetgrass,1=dirt,2=dirtgrass,3=mountain
+        public int[] ListStart, ListLen;           // one list per tile kind
         public float DefR, DefG, DefB, DefA;       // default albedo
         // noise field
         public float[] Noise;

@@ -470,9 +470,9 @@ namespace UngodlyReignfallMapGen
                             System.GC.GetTotalMemory(false) / 1048576.0,
                             UnityEngine.Profiling.Profiler.GetTotalAllocatedMemoryLong() / 1048576.0,
                             UnityEngine.Profiling.Profiler.GetTotalReservedMemoryLong() / 1048576.0), sMono);
-            GUILayout.Label("Other Ungodly mods (live heartbeat): AI " + Yes(Link.Present("ai")) +
-                            ", Smart Waves " + Yes(Link.Present("wave")) +
-                            ", Living Economy " + Yes(Link.Present("econ")), sMono);
+            GUILayout.Label("Other Ungodly mods (live heartbeat): AI " + Yes(Link.Present(Link.Ai)) +
+                            ", Smart Waves " + Yes(Link.Present(Link.Waves)) +
+                            ", Living Economy " + Yes(Link.Present(Link.Econ)), sMono);
             GUILayout.Label("Window key: " + Hotkeys.Effective + (string.IsNullOrEmpty(Hotkeys.Note) ? "" : "   (" + Hotkeys.Note + ")"), sMono);
             // This line is shown only after at least one warm-up has been timed.
             if (Co.LastWarmupSeconds > 0f)

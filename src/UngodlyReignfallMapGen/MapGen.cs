@@ -95,13 +95,12 @@ namespace UngodlyReignfallMapGen
 
                 Gen.BuildTerrain(plan, gp, rng);
                 int cliffTiles = 0, waterTiles = 0, fertileTiles = 0;
-                // Plan indices match nav.grid indices. A K value of 1 is a cliff, 2 is water, and
-                // anything else is neither.
+                // Plan indices match nav.grid indices.
                 for (int i = 0; i < plan.N; i++)
                 {
                     var tile = (WorldMapTile)nav.grid[i];
-                    tile.hasCliff = plan.K[i] == 1;
-                    tile.isWater = plan.K[i] == 2;
+                    tile.hasCliff = plan.K[i] == Plan.Cliff;
+                    tile.isWater = plan.K[i] == Plan.Water;
                     tile.fertile = plan.Fert[i];
                     if (tile.hasCliff)
                     {
@@ -412,7 +411,7 @@ namespace UngodlyReignfallMapGen
             GridResizer.Ensure(w, h, "battle tester");
         }
 
-        // Before MapSaveData.Load: grows the grid to fit the largest coordinate in the file.
+        // Before MapSaveData.LoadMap: grows the grid to fit the largest coordinate in the file.
         public static void BeforeLoad(MapSaveData data)
         {
             var wm = WorldMapManager.instance;

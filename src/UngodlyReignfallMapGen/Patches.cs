@@ -127,7 +127,7 @@ namespace UngodlyReignfallMapGen
         // --- self-test: resolve every member by reflection, no method bodies execute ---------
         public static void SelfTest()
         {
-            System.Reflection.Assembly asm = typeof(WorldMapManager).Assembly;
+            Assembly asm = typeof(WorldMapManager).Assembly;
             int bad = 0;
             foreach (string[] m in Members)
             {
@@ -151,7 +151,6 @@ namespace UngodlyReignfallMapGen
         /// <summary>Prefix: run our pipeline and skip the stock body; fall back to stock on any failure.</summary>
         static bool GenerateMap_Pre(WorldMapGenerator __instance)
         {
-            // This check is for re-entrancy.
             if (MapGen.Busy) { return true; } // re-entrancy: leave the stock body alone
             // Run returns true when it built the map, and the prefix then returns false, which
             // skips the stock body. An exception lets the stock body run.
